@@ -1,0 +1,27 @@
+namespace BiomeOcean
+{
+    /// <summary>
+    /// Picks the ocean region type for low, warm-enough, very wet cells, and strongly ruled out
+    /// above sea level.
+    /// </summary>
+    public class BiomeWorker_Ocean : global::RimWorld.BiomeWorker
+    {
+        public override float GetScore(global::RimWorld.Planet.WorldSquare square)
+        {
+            // Checked first, so a high cell scores -100 whatever its warmth or rain.
+            if (square.elevation > 0f)
+            {
+                return -100f;
+            }
+            if (square.temperature < -10f)
+            {
+                return 0f;
+            }
+            if (square.rainfall < 2000f)
+            {
+                return 0f;
+            }
+            return 10f;
+        }
+    }
+}

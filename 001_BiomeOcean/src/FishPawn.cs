@@ -1,0 +1,89 @@
+using RimWorld;
+using Verse.AI.Group;
+using Verse;
+using UnityEngine;
+using Verse.AI;
+using Verse.Sound;
+
+namespace BiomeOcean
+{
+	/// <summary>
+	/// Kept on WaterShallow: moved to a random passable shallow cell within 70 of where it is, or
+	/// removed.
+	/// </summary>
+	public class FishPawn : Pawn
+	{
+        TerrainDef WaterShallow = DefDatabase<TerrainDef>.GetNamed("WaterShallow");
+        public override void SpawnSetup()
+		{
+			base.SpawnSetup();
+			if (Find.TerrainGrid.TerrainAt(Position) != WaterShallow)
+			{
+				// Tries up to 70 random cells. If none is passable WaterShallow, it is destroyed
+				// on spawn.
+				for (int num = 0; num < 70; num++)
+				{
+                    IntVec3 randomCell = CellFinder.RandomClosewalkCellNear(Position, 70);
+					if (Find.TerrainGrid.TerrainAt(randomCell) == WaterShallow && randomCell.Impassable() == false)
+					{
+						Position = randomCell;
+						return;
+					}
+				}
+				Destroy();
+			}
+
+		}
+		public override void Tick()
+		{
+            base.Tick();
+
+			TerrainDef Terrain = DefDatabase<TerrainDef>.GetNamed("WaterShallow");
+			if (base.Dead || base.Destroyed || base.Downed)
+			{
+				return;
+			}
+			bool moving = pather.Moving;
+			// Checked every tick, so terrain changed under it also triggers relocation. If all 70
+			// tries fail, it is killed rather than vanished.
+			if (Find.TerrainGrid.TerrainAt(Position) != Terrain)
+			{
+				for (int num = 0; num < 70; num++)
+				{
+					IntVec3 randomCell = CellFinder.RandomClosewalkCellNear(Position, 70);
+					if (Find.TerrainGrid.TerrainAt(randomCell) == Terrain && randomCell.Impassable() is false)
+					{
+						Position = randomCell;
+						// Ends the running job so the pather does not keep following a path from
+						// the old position.
+						if (moving)
+						{
+							jobs.EndCurrentJob(JobCondition.Ongoing);
+						}
+						return;
+					}
+				}
+				Destroy(DestroyMode.Kill);
+				return;
+			}
+			if (moving && Find.TerrainGrid.TerrainAt(pather.nextCell) != Terrain)//目的地が海じゃかったら
+			{
+				var hoge = pather.nextCell - Position;
+				if (hoge.x <= -1) hoge.x = Random.Range(1, 2);
+				if (hoge.x >= 1) hoge.x = Random.Range(1, 2);
+				if (hoge.y <= -1) hoge.y = Random.Range(1, 2);
+				if (hoge.y >= 1) hoge.y = -Random.Range(1, 2);
+				IntVec3 result = Position + hoge;
+
+				if (result.Impassable() == false &&
+					Find.TerrainGrid.TerrainAt(pather.nextCell) == Terrain) //目的地　を　現在位置+リットから移動範囲予測　に代入
+				{
+					pather.nextCell = result;
+				}
+				
+				// Ending the job stops it before it steps onto terrain that is not WaterShallow.
+				jobs.EndCurrentJob(JobCondition.Ongoing);
+			}
+		}
+	}
+}
