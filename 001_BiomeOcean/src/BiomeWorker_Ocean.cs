@@ -4,6 +4,10 @@ using Verse;
 
 namespace BiomeOcean
 {
+	/// <summary>
+	/// Picks the ocean region type for low, warm-enough, very wet cells, and strongly ruled out
+	/// above sea level.
+	/// </summary>
 	public class BiomeWorker_Ocean : BiomeWorker
 	{
 		/// <summary>
@@ -12,6 +16,7 @@ namespace BiomeOcean
 		/// </summary>
 		public override float GetScore(WorldSquare square)
 		{
+			// Checked first, so a high cell scores -100 whatever its warmth or rain.
 			if(square.elevation > 0f) 
 			{
 				return -100f;
