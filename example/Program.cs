@@ -125,7 +125,7 @@ public static class Host
     private static T Named<T>(string defName) where T : Def
     {
         T def = DefDatabase<T>.GetNamedSilentFail(defName);
-        if (def == null) Console.WriteLine("Unknown " + typeof(T).Name + ": " + defName);
+        if (def == null) Console.WriteLine("Unknown def: " + defName);
         return def;
     }
 
@@ -168,7 +168,7 @@ public static class Host
                 break;
             case "colonist":
                 Pawn colonist = PawnGenerator.GeneratePawn(DefDatabase<PawnKindDef>.GetNamed("Colonist"), Faction.OfColony);
-                foreach (string name in a.Skip(3)) colonist.apparel.Wear((Apparel)ThingMaker.MakeThing(Named<ThingDef>(name)));
+                foreach (ThingDef worn in a.Skip(3).Select(Named<ThingDef>).Where(d => d != null)) colonist.apparel.Wear((Apparel)ThingMaker.MakeThing(worn));
                 GenSpawn.Spawn(colonist, Cell(a[1], a[2]));
                 Console.WriteLine("Colonist at " + colonist.Position);
                 break;
