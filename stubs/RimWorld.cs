@@ -115,7 +115,7 @@ namespace RimWorld
     }
 
     public enum QualityCategory { Awful, Shoddy, Poor, Normal, Good, Superior, Excellent, Masterwork, Legendary }
-    public enum ArtGenerationContext { Outsider, Colony }
+    public enum ArtGenerationContext { Outsider }
 
     public class CompQuality : ThingComp
     {
@@ -135,7 +135,7 @@ namespace RimWorld
     }
 
     public enum ApparelLayer { OnSkin, Middle, Shell, Overhead }
-    public enum BodyType { Male, Female, Thin, Hulk, Fat }
+    public enum BodyType { Male }
 
     public class ApparelProperties
     {
@@ -302,7 +302,7 @@ namespace RimWorld
         public List<StockGenerator> stockGenerators = new List<StockGenerator>();
     }
 
-    public enum TraderCaravanRole { None, Trader, Guard }
+    public enum TraderCaravanRole { Trader, Guard }
 
     public static class TraderCaravanUtility
     {
@@ -326,7 +326,7 @@ namespace RimWorld
         }
     }
 
-    public enum LetterType { Good, BadNonUrgent, BadUrgent }
+    public enum LetterType { Good }
 
     public class LetterStack
     {

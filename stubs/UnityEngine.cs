@@ -75,7 +75,7 @@ namespace UnityEngine
 
     public enum EventType { MouseDown, MouseUp, Repaint }
 
-    public enum TextAnchor { UpperLeft, MiddleLeft, MiddleCenter }
+    public enum TextAnchor { UpperLeft }
 
     public class Event
     {

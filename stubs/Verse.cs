@@ -49,18 +49,14 @@ namespace Verse
         public int x, z;
     }
 
-    public enum RotationDirection { None, Clockwise, Counterclockwise }
+    public enum RotationDirection { Clockwise }
 
     public struct Rot4
     {
         private int rotInt;
         public Rot4(int rot) { rotInt = ((rot % 4) + 4) % 4; }
         public int AsInt => rotInt;
-        public void Rotate(RotationDirection dir)
-        {
-            if (dir == RotationDirection.Clockwise) rotInt = (rotInt + 1) % 4;
-            if (dir == RotationDirection.Counterclockwise) rotInt = (rotInt + 3) % 4;
-        }
+        public void Rotate(RotationDirection dir) => rotInt = (rotInt + 1) % 4;
     }
 
     public static class Log
@@ -140,7 +136,6 @@ namespace Verse
     {
         public string defName = "UnnamedDef";
         public string label;
-        public string description;
         public string LabelCap => string.IsNullOrEmpty(label) ? defName : char.ToUpper(label[0]) + label.Substring(1);
         public override string ToString() => defName;
         public virtual void ResolveReferences() { }
@@ -169,7 +164,7 @@ namespace Verse
 
     public enum Traversability { Standable, Impassable }
     public enum TickerType { Never, Normal, Rare }
-    public enum Tradeability { Never, Sellable, Stockable }
+    public enum Tradeability { Never, Stockable }
 
     public class BuildableDef : Def
     {
@@ -659,7 +654,7 @@ namespace Verse
     }
 
     public enum LoadSaveMode { Inactive, Saving, LoadingVars }
-    public enum LookMode { Undefined, Value, Deep }
+    public enum LookMode { Undefined, Deep }
 
     /// <summary>Saves to and loads from XML: a value per child node, a list as li nodes.</summary>
     public static class Scribe
@@ -733,7 +728,7 @@ namespace Verse
         }
     }
 
-    public enum GameFont { Tiny, Small, Medium }
+    public enum GameFont { Small }
 
     public static class Text
     {
@@ -839,7 +834,7 @@ namespace Verse
         public Action action;
     }
 
-    public enum MenuOptionPriority { Low, Default, Medium, High }
+    public enum MenuOptionPriority { Default, Medium }
 
     public class FloatMenuOption
     {

@@ -13,7 +13,7 @@ namespace Verse
         public Type driverClass;
     }
 
-    public enum TargetIndex { A, B }
+    public enum TargetIndex { A }
 
     public struct TargetInfo
     {
@@ -24,9 +24,9 @@ namespace Verse
 
 namespace Verse.AI
 {
-    public enum PathEndMode { OnCell, Touch, InteractionCell }
-    public enum Danger { None, Some, Deadly }
-    public enum TraverseMode { ByPawn, PassDoors }
+    public enum PathEndMode { Touch, InteractionCell }
+    public enum Danger { Deadly }
+    public enum TraverseMode { ByPawn }
     public enum JobCondition { Ongoing, Succeeded, Incompletable, InterruptForced }
     public enum ToilCompleteMode { Instant, PatherArrival, Delay }
 
