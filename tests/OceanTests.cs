@@ -107,21 +107,29 @@ public class OceanTests
         Assert.Contains("output " + output.ToString(System.Globalization.CultureInfo.InvariantCulture) + " W", g.Do("load /tmp/tidal.xml", "tick 1", "look 11 15"));
     }
 
+    private static string SpawnOnLandInShallows(Game g, string def)
+    {
+        g.Do("terrain WaterShallow 0 0 99 99", "terrain Soil 50 50 52 52");
+        Match m = Regex.Match(g.Do("spawn " + def + " 51 51"), @"at \((\d+), 0, (\d+)\)");
+        return g.Do("look " + m.Groups[1].Value + " " + m.Groups[2].Value);
+    }
+
     [Fact]
-    public void FishAndPlantsAreKeptOnShallowWater()
+    public void FishIsMovedOntoShallowsAndDiesWithoutThem()
     {
         using Game g = new Game();
-        g.Do("terrain WaterShallow 0 0 99 99", "terrain Soil 50 50 52 52");
-        foreach (string def in new[] { "Fish", "Seaweed" })
-        {
-            string spawned = g.Do("spawn " + def + " 51 51");
-            Match m = Regex.Match(spawned, @"at \((\d+), 0, (\d+)\)");
-            Assert.Contains("Terrain WaterShallow", g.Do("look " + m.Groups[1].Value + " " + m.Groups[2].Value));
-        }
+        Assert.Contains("Terrain WaterShallow", SpawnOnLandInShallows(g, "Fish"));
         string o = g.Do("terrain Sand 0 0 99 99", "tick 1", "look");
         Assert.Contains("Fish died.", o);
         Assert.Contains("Fish corpse at", o);
         Assert.DoesNotContain("Fish at", o);
+    }
+
+    [Fact]
+    public void OceanPlantIsMovedOntoShallows()
+    {
+        using Game g = new Game();
+        Assert.Contains("Terrain WaterShallow\nSeaweed (Seaweed)", SpawnOnLandInShallows(g, "Seaweed"));
     }
 
     [Fact]

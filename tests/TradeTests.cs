@@ -99,6 +99,17 @@ public class TradeTests
     }
 
     [Fact]
+    public void CaravanKindsAreFilteredByTechLevel()
+    {
+        using Game g = World();
+        string o = g.Do("menu 50 50 1", "click 10 50", "click 10 130", "click 10 290", "close", "tick 600000");
+        Assert.Contains("from Tribe 1 has arrived", o);
+        Assert.Contains("from Spacer enclave 4 has arrived", o);
+        Assert.DoesNotContain("from Outlander union 2", o);
+        Assert.Equal(new[] { "Caravan_Neolithic_CombatSupplier", "Caravan_Outlander_CombatSupplier" }, g.Traders().Select(t => Regex.Match(t, @"trader kind (\w+)").Groups[1].Value).OrderBy(k => k));
+    }
+
+    [Fact]
     public void TradersDealInTheirFactionsHandlers()
     {
         using Game g = World();
