@@ -89,10 +89,11 @@ public static class Host
         object obj = Activator.CreateInstance(type, true);
         foreach (XmlElement child in node.ChildNodes.OfType<XmlElement>())
         {
-            Type fieldType = isList ? type.GetGenericArguments()[0] : type.GetField(child.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)?.FieldType;
+            FieldInfo field = isList ? null : type.GetField(child.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            Type fieldType = isList ? type.GetGenericArguments()[0] : field?.FieldType;
             if (fieldType == null) throw new Exception("No field " + child.Name + " in " + type.Name);
             int index = isList ? ((IList)obj).Add(fieldType.IsValueType ? Activator.CreateInstance(fieldType) : null) : -1;
-            Action<object> set = isList ? v => ((IList)obj)[index] = v : v => type.GetField(child.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(obj, v);
+            Action<object> set = isList ? v => ((IList)obj)[index] = v : v => field.SetValue(obj, v);
             if (typeof(Def).IsAssignableFrom(fieldType))
             {
                 string defName = child.InnerText.Trim();
