@@ -177,6 +177,7 @@ public static class Host
                 foreach (CompPowerTrader comp in Find.ThingGrid.ThingsListAt(Cell(a[1], a[2])).Select(t => t.GetComp<CompPowerTrader>()).Where(c => c != null)) comp.PowerOn = a[3] == "on";
                 break;
             case "tick":
+                if (Find.WindowStack.Windows.Any(w => w.forcePause)) { Console.WriteLine("Paused while " + top.GetType().Name + " is open."); break; }
                 for (int i = int.Parse(a[1]); i > 0; i--) Tick();
                 Console.WriteLine("Tick " + Find.TickManager.TicksGame);
                 break;
