@@ -30,18 +30,6 @@ public class DresserTests
     }
 
     [Fact]
-    public void HiddenHelmetsAreStrippedAgainOnlyEveryFifthRareTick()
-    {
-        using Game g = Dressed();
-        g.Do("gizmo 30 30 1", "tick 250", "menu 30 30 1", "tick 70", "close");
-        Assert.Contains("SimpleHelmet", Drawn(g, "30 29"));
-        g.Do("tick 1000");
-        Assert.Contains("SimpleHelmet", Drawn(g, "30 29"));
-        g.Do("tick 250");
-        Assert.DoesNotContain("SimpleHelmet", Drawn(g, "30 29"));
-    }
-
-    [Fact]
     public void DresserMenuSendsTheColonistToGetDressed()
     {
         using Game g = Dressed();
@@ -67,13 +55,17 @@ public class DresserTests
     }
 
     [Fact]
-    public void ClosingTheDresserWindowRedrawsTheApparel()
+    public void ClosingTheDresserWindowRedrawsTheApparelUntilTheFifthRareTickStripsIt()
     {
         using Game g = Dressed();
         g.Do("gizmo 30 30 1", "tick 250", "menu 30 30 1", "tick 70");
         Assert.DoesNotContain("SimpleHelmet", Drawn(g, "30 29"));
         g.Do("close");
         Assert.Contains("SimpleHelmet", Drawn(g, "30 29"));
+        g.Do("tick 1000");
+        Assert.Contains("SimpleHelmet", Drawn(g, "30 29"));
+        g.Do("tick 250");
+        Assert.DoesNotContain("SimpleHelmet", Drawn(g, "30 29"));
     }
 
     [Fact]
