@@ -176,6 +176,15 @@ public static class Host
             case "power":
                 foreach (CompPowerTrader comp in Find.ThingGrid.ThingsListAt(Cell(a[1], a[2])).Select(t => t.GetComp<CompPowerTrader>()).Where(c => c != null)) comp.PowerOn = a[3] == "on";
                 break;
+            case "destroy":
+                List<Thing> here = Find.ThingGrid.ThingsListAt(Cell(a[1], a[2])).ToList();
+                if (here.Count == 0) Console.WriteLine("Nothing stands at " + Cell(a[1], a[2]) + ".");
+                foreach (Thing t in here)
+                {
+                    t.Destroy();
+                    Console.WriteLine("Destroyed " + t.LabelCap + " at " + t.Position);
+                }
+                break;
             case "tick":
                 if (Find.WindowStack.Windows.Any(w => w.forcePause)) { Console.WriteLine("Paused while " + top.GetType().Name + " is open."); break; }
                 for (int i = int.Parse(a[1]); i > 0; i--) Tick();

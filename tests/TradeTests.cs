@@ -51,33 +51,27 @@ public class TradeTests
         Assert.Matches(@"Label \(450,\d+ 714x25\) apparel \(Medieval\+\)", tribe);
         Assert.Matches(@"Label \(50,\d+ 714x25\) crops \(", tribe);
         Assert.Contains("weapons (Ultra+)", g.Do("close", "click 100 300", "ui"));
+        string iceSheet = g.Do("close", "click 100 220", "ui");
+        Assert.Matches(@"Label \(450,\d+ 714x25\) wood \(", iceSheet);
+        Assert.DoesNotMatch(@"Label \(50,\d+ 714x25\) wood", iceSheet);
 
         FactionTradeDetails details = new FactionTradeDetails(null);
         Assert.Equal(new[] { "none", "few", "little", "some", "some", "lots", "lots", "plentiful", "plentiful", "YOU SHOULD NOT SEE THIS" }, Enumerable.Range(0, 10).Select(details.LevelToWord));
     }
 
+    /// <summary>The newest post owns the timers; destroying the owner hands them to the first
+    /// other post, and destroying that one (now first in the list) to the next.</summary>
     [Fact]
-    public void PostRunsTheTimersOfFactionsWithCaravansOn()
+    public void PostRunsTheTimersOfFactionsWithCaravansOnAndHandsThemOnWhenDestroyed()
     {
         using Game g = World();
-        string before = g.Do("menu 50 50 1", "click 10 50", "ui");
+        string before = g.Do("spawn TradePost 52 50", "spawn TradePost 54 50", "menu 50 50 1", "click 10 50", "ui");
         int days = int.Parse(Regex.Match(Days(before, "Tribe 1"), @"\d+").Value);
-        string after = g.Do("close", "tick 60000", "menu 50 50 1", "ui");
+        Assert.Contains("Destroyed Trade post at (54, 0, 50)\n> destroy 50 50\nDestroyed Trade post at (50, 0, 50)\n", g.Do("close", "destroy 54 50", "destroy 50 50"));
+        Assert.Contains("Nothing stands at (50, 0, 50).", g.Do("destroy 50 50"));
+        string after = g.Do("tick 60000", "menu 52 50 1", "ui");
         Assert.Equal("Traders should arrive in about " + (days - 1) + " days.", Days(after, "Tribe 1"));
         Assert.Equal("No caravans scheduled.", Days(after, "Spacer enclave 4"));
-    }
-
-    [Fact]
-    public void PostHandsItsTimersOnWhenDestroyed()
-    {
-        Game.BareMap();
-        ThingDef post = new ThingDef { defName = "TradePost", thingClass = typeof(TRC_TradePost) };
-        List<Thing> posts = new[] { 1, 2, 3 }.Select(x => { Thing t = ThingMaker.MakeThing(post); t.SetFaction(Faction.OfColony); return GenSpawn.Spawn(t, new IntVec3(x, 0, 1)); }).ToList();
-        Assert.Same(posts[2], WelbeLiaData.owner);
-        posts[0].Destroy();
-        Assert.Same(posts[2], WelbeLiaData.owner);
-        posts[2].Destroy();
-        Assert.Same(posts[1], WelbeLiaData.owner);
     }
 
     [Fact]
@@ -150,11 +144,12 @@ public class TradeTests
     public void SaveAndLoadKeepSeedTimersAndCaravanFlags()
     {
         using Game g = World();
+        Assert.Contains("Loaded 2 things", g.Do("save /tmp/early.xml", "load /tmp/early.xml"));
         string status = g.Do("menu 50 50 1", "click 10 50", "close", "tick 60000", "menu 50 50 1", "ui");
         string details = g.Do("click 100 60", "ui");
         g.Do("close", "close", "save /tmp/trade.xml", "menu 50 50 1", "click 10 50", "close", "tick 60000");
         string Ui(string o) => o.Substring(o.LastIndexOf("Window "));
-        Assert.Equal(Ui(status), Ui(g.Do("load /tmp/trade.xml", "menu 50 50 1", "ui")));
+        Assert.Equal(Ui(status), Ui(g.Do("load /tmp/trade.xml", "save /tmp/again.xml", "load /tmp/again.xml", "menu 50 50 1", "ui")));
         Assert.Equal(details, g.Do("click 100 60", "ui"));
     }
 

@@ -173,8 +173,8 @@ namespace WelbeLia
 
 				// The following dictates wood and metal levels based on the biome and terrain.
 
-				bool metal = InStuffCategory(td.stuffCategories, StuffCategoryDefOf.Metallic);
-				bool wood = InStuffCategory(td.stuffCategories, StuffCategoryDefOf.Woody);
+				bool metal = InStuffCategory(td.stuffProps?.categories, StuffCategoryDefOf.Metallic);
+				bool wood = InStuffCategory(td.stuffProps?.categories, StuffCategoryDefOf.Woody);
 
 
 				

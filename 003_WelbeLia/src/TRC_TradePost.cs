@@ -21,7 +21,9 @@ namespace WelbeLia
             base.ExposeData();
             string timers = "";
             string traders = "";
-            if (Scribe.mode == LoadSaveMode.Saving)
+            // The timers and flags are packed only while the goods data is current; otherwise the
+            // strings already held (as loaded, or empty) are saved as they are.
+            if (Scribe.mode == LoadSaveMode.Saving && WelbeLiaData.dataGenerated)
             {
                 foreach (Faction_Goods tempfaction in WelbeLiaData.data)
                 {
@@ -109,13 +111,13 @@ namespace WelbeLia
         }
         public override void Destroy(DestroyMode mode = DestroyMode.Vanish)
         {
-            // Ownership is handed on before base.Destroy runs, so the timers keep running under
-            // another post.
+            // Ownership is handed on once base.Destroy has taken this post out of the building
+            // list, so the timers keep running under another post.
+            base.Destroy(mode);
             if (WelbeLiaData.owner == this)
             {
                 ClaimData();
             }
-            base.Destroy(mode);
         }
     }
     //Holds static info necessary to have it only occur once.
