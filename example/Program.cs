@@ -39,12 +39,22 @@ public static class Host
             {
                 Execute(line.Split(' ', StringSplitOptions.RemoveEmptyEntries), line);
             }
+            catch (Refusal r)
+            {
+                Console.WriteLine(r.Message);
+            }
             catch (Exception e)
             {
                 Log.Error(e.ToString());
             }
         }
         return Log.ErrorCount > 0 ? 1 : 0;
+    }
+
+    /// <summary>A player mistake: one line is printed and nothing changes.</summary>
+    private class Refusal : Exception
+    {
+        public Refusal(string message) : base(message) { }
     }
 
     private static Type FindType(string name) =>
@@ -121,7 +131,14 @@ public static class Host
         Find.FactionManager.AllFactionsInViewOrder.Add(Faction.OfColony);
     }
 
-    private static IntVec3 Cell(string x, string z) => new IntVec3(int.Parse(x), 0, int.Parse(z));
+    private static IntVec3 Cell(string x, string z)
+    {
+        IntVec3 c = new IntVec3(int.Parse(x), 0, int.Parse(z));
+        return c.InBounds() ? c : throw new Refusal("Cell " + c + " is outside the map.");
+    }
+
+    private static T Pick<T>(List<T> list, string n) =>
+        int.Parse(n) >= 1 && int.Parse(n) <= list.Count ? list[int.Parse(n) - 1] : throw new Refusal("There is no number " + n + " here.");
 
     private static T Named<T>(string defName) where T : Def
     {
@@ -134,7 +151,7 @@ public static class Host
     {
         if (a.Length == 0 || a[0].StartsWith("#")) return;
         Window top = Find.WindowStack.Windows.LastOrDefault();
-        if (top == null && (a[0] == "ui" || a[0] == "click" || a[0] == "type"))
+        if (top == null && (a[0] == "ui" || a[0] == "click" || a[0] == "scroll" || a[0] == "type"))
         {
             Console.WriteLine("No window is open.");
             return;
@@ -151,6 +168,7 @@ public static class Host
                 FactionDef fdef = Named<FactionDef>(a[1]);
                 if (fdef == null) break;
                 List<Faction> all = Find.FactionManager.AllFactionsInViewOrder;
+                if (int.Parse(a[2]) < 0 || int.Parse(a[2]) >= Find.World.grid.squares.Count) throw new Refusal("There is no square " + a[2] + ".");
                 Faction fac = new Faction { def = fdef, homeSquare = int.Parse(a[2]), goodwill = a.Length > 3 ? float.Parse(a[3]) : 0f, loadID = all.Count };
                 fac.name = fdef.LabelCap + " " + fac.loadID;
                 all.Add(fac);
@@ -195,13 +213,13 @@ public static class Host
                 break;
             case "gizmo":
                 List<Gizmo> gizmos = Find.ThingGrid.ThingsListAt(Cell(a[1], a[2])).SelectMany(t => t.GetGizmos()).ToList();
-                if (a.Length > 3) (gizmos[int.Parse(a[3]) - 1] as Command_Action).action();
+                if (a.Length > 3) (Pick(gizmos, a[3]) as Command_Action).action();
                 else for (int i = 0; i < gizmos.Count; i++) Console.WriteLine((i + 1) + ". " + (gizmos[i] as Command)?.defaultLabel + ": " + (gizmos[i] as Command)?.defaultDesc);
                 break;
             case "menu":
                 Pawn pawn = Find.MapPawns.FreeColonistsSpawned.FirstOrDefault();
                 List<FloatMenuOption> options = Find.ThingGrid.ThingsListAt(Cell(a[1], a[2])).SelectMany(t => t.GetFloatMenuOptions(pawn)).ToList();
-                if (a.Length > 3) options[int.Parse(a[3]) - 1].action?.Invoke();
+                if (a.Length > 3) Pick(options, a[3]).action?.Invoke();
                 else for (int i = 0; i < options.Count; i++) Console.WriteLine((i + 1) + ". " + options[i].Label + (options[i].Disabled ? " (disabled)" : ""));
                 break;
             case "ui":
@@ -213,6 +231,10 @@ public static class Host
                 Vector2 at = new Vector2(float.Parse(a[1]), float.Parse(a[2]));
                 Draw(top, EventType.MouseDown, at);
                 Draw(top, EventType.MouseUp, at);
+                break;
+            case "scroll":
+                Draw(top, EventType.Repaint, new Vector2(-10000f, -10000f));
+                Draw(top, EventType.ScrollWheel, new Vector2(-10000f, -10000f), new Vector2(0f, float.Parse(a[1])));
                 break;
             case "type":
                 GUI.typed = line.Substring(line.IndexOf("type") + 5);
@@ -244,6 +266,7 @@ public static class Host
     {
         Def def = (Def)DefDatabase<ThingDef>.GetNamedSilentFail(defName) ?? (Def)DefDatabase<TerrainDef>.GetNamedSilentFail(defName) ?? Named<PawnKindDef>(defName);
         if (def == null) return;
+        if (def is ThingDef td && !(c + td.interactionCellOffset.RotatedBy(rot)).InBounds()) throw new Refusal("The interaction cell of " + def + " would be outside the map.");
         foreach (PlaceWorker pw in (def as BuildableDef)?.PlaceWorkers ?? new List<PlaceWorker>())
         {
             AcceptanceReport report = pw.AllowsPlacing((BuildableDef)def, c, rot);
@@ -302,9 +325,9 @@ public static class Host
         }
     }
 
-    private static void Draw(Window w, EventType type, Vector2 mouse)
+    private static void Draw(Window w, EventType type, Vector2 mouse, Vector2 delta = default)
     {
-        Event.current = new Event { type = type, windowMouse = mouse };
+        Event.current = new Event { type = type, windowMouse = mouse, delta = delta };
         GUI.drawn.Clear();
         w.DoWindowContents(new Rect(0f, 0f, w.currentWindowRect.width - 36f, w.currentWindowRect.height - 36f));
     }
@@ -328,6 +351,7 @@ public static class Host
                 t.ExposeData();
                 w.WriteEndElement();
             }
+            foreach (MapCondition mc in Find.MapConditionManager.ActiveConditions) w.WriteElementString("condition", mc.def + "," + (mc.startTick + mc.duration - Find.TickManager.TicksGame));
             w.WriteEndElement();
             Scribe.mode = LoadSaveMode.Inactive;
         }
@@ -351,6 +375,11 @@ public static class Host
             Thing t = (Thing)Scribe.MakeDeep(typeof(Thing), node, null);
             Scribe.mode = LoadSaveMode.Inactive;
             GenSpawn.Spawn(t, t.Position, t.Rotation);
+        }
+        foreach (XmlNode node in doc.DocumentElement.ChildNodes.Cast<XmlNode>().Where(n => n.Name == "condition"))
+        {
+            string[] p = node.InnerText.Split(',');
+            Find.MapConditionManager.Register(new MapCondition { def = DefDatabase<MapConditionDef>.GetNamed(p[0]), startTick = Find.TickManager.TicksGame, duration = int.Parse(p[1]) });
         }
         Console.WriteLine("Loaded " + Find.ListerThings.AllThings.Count + " things from " + file);
     }

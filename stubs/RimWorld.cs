@@ -93,6 +93,7 @@ namespace RimWorld
         public bool PowerOn = true;
         public float PowerOutput;
         public CompProperties_Power Props => (CompProperties_Power)props;
+        public override void PostExposeData() => Scribe_Values.LookValue(ref PowerOn, "powerOn", true);
         public override string CompInspectStringExtra() => "Power " + (PowerOn ? "on" : "off") + ", output " + PowerOutput + " W";
     }
 
@@ -150,6 +151,15 @@ namespace RimWorld
         private Color color = Color.white;
         public Color DrawColor => color;
         public void SetColor(Color c) => color = c;
+
+        public override void ExposeData()
+        {
+            base.ExposeData();
+            Scribe_Values.LookValue(ref color.r, "colorR", 1f);
+            Scribe_Values.LookValue(ref color.g, "colorG", 1f);
+            Scribe_Values.LookValue(ref color.b, "colorB", 1f);
+            Scribe_Values.LookValue(ref color.a, "colorA", 1f);
+        }
     }
 
     public struct ApparelGraphicRecord

@@ -39,6 +39,7 @@ namespace UnityEngine
         public Rect(Rect source) : this(source.x, source.y, source.width, source.height) { }
         public float xMax => x + width;
         public bool Contains(Vector2 p) => p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
+        public bool Overlaps(Rect r) => r.x < x + width && x < r.x + r.width && r.y < y + height && y < r.y + r.height;
     }
 
     public class Texture
@@ -63,6 +64,7 @@ namespace UnityEngine
     {
         public static int RoundToInt(float f) => (int)System.Math.Round(f, System.MidpointRounding.ToEven);
         public static float Max(float a, float b) => a > b ? a : b;
+        public static float Clamp(float f, float min, float max) => f < min ? min : f > max ? max : f;
     }
 
     /// <summary>Int Range excludes the upper bound; float Range includes it.</summary>
@@ -73,7 +75,7 @@ namespace UnityEngine
         public static float Range(float min, float max) => min + (max - min) * (rng.Next(0, 1000001) / 1000000f);
     }
 
-    public enum EventType { MouseDown, MouseUp, Repaint }
+    public enum EventType { MouseDown, MouseUp, Repaint, ScrollWheel }
 
     public enum TextAnchor { UpperLeft }
 
@@ -84,6 +86,7 @@ namespace UnityEngine
         public int button;
         /// <summary>The mouse in window coordinates, set by the host.</summary>
         public Vector2 windowMouse = new Vector2(-10000f, -10000f);
+        public Vector2 delta;
         public Vector2 mousePosition => windowMouse - GUI.offset;
     }
 
@@ -106,15 +109,25 @@ namespace UnityEngine
         public static string typed;
         internal static Vector2 offset;
         private static readonly Stack<Vector2> groups = new Stack<Vector2>();
+        /// <summary>The visible rectangles of the open scroll views, in window coordinates.</summary>
+        private static readonly Stack<Rect> clips = new Stack<Rect>();
         private static string focus;
 
-        internal static void Record(string kind, Rect r, string text) =>
-            drawn.Add(string.Format(CultureInfo.InvariantCulture, "{0} ({1:0},{2:0} {3:0}x{4:0}) {5}", kind, r.x + offset.x, r.y + offset.y, r.width, r.height, text));
+        /// <summary>Records what is shown, with its colour when that is not white; what a scroll view
+        /// hides is not shown.</summary>
+        internal static void Record(string kind, Rect r, string text, bool tint = true)
+        {
+            Rect at = new Rect(r.x + offset.x, r.y + offset.y, r.width, r.height);
+            if (clips.Count > 0 && !clips.Peek().Overlaps(at)) return;
+            drawn.Add(string.Format(CultureInfo.InvariantCulture, "{0} ({1:0},{2:0} {3:0}x{4:0}) {5}", kind, at.x, at.y, at.width, at.height, text) + (!tint || color.Equals(Color.white) ? "" : " in " + color));
+        }
 
-        internal static bool Pressed(Rect r, EventType type) => Event.current.type == type && Event.current.button == 0 && r.Contains(Event.current.mousePosition);
+        internal static bool MouseIn(Rect r) => r.Contains(Event.current.mousePosition) && (clips.Count == 0 || clips.Peek().Contains(Event.current.windowMouse));
+
+        internal static bool Pressed(Rect r, EventType type) => Event.current.type == type && Event.current.button == 0 && MouseIn(r);
 
         public static void Label(Rect r, string text) => Record("Label", r, text);
-        public static void Box(Rect r, Texture t) => Record("Box", r, color.ToString());
+        public static void Box(Rect r, Texture t) => Record("Box", r, color.ToString(), false);
         public static void DrawTexture(Rect r, Texture t) => Record("Texture", r, t?.name);
 
         public static bool RepeatButton(Rect r, Texture t, GUIStyle style)
@@ -147,12 +160,19 @@ namespace UnityEngine
 
         public static void EndGroup() => offset = groups.Pop();
 
+        /// <summary>The mouse wheel scrolls it within the content's height.</summary>
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect)
         {
+            if (Event.current.type == EventType.ScrollWheel) scrollPosition.y = Mathf.Clamp(scrollPosition.y + Event.current.delta.y, 0f, Mathf.Max(0f, viewRect.height - position.height));
+            clips.Push(new Rect(position.x + offset.x, position.y + offset.y, position.width, position.height));
             BeginGroup(new Rect(position.x - scrollPosition.x, position.y - scrollPosition.y, viewRect.width, viewRect.height));
             return scrollPosition;
         }
 
-        public static void EndScrollView() => EndGroup();
+        public static void EndScrollView()
+        {
+            clips.Pop();
+            EndGroup();
+        }
     }
 }

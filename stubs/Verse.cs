@@ -286,6 +286,7 @@ namespace Verse
         public Thing parent;
         public CompProperties props;
         public virtual void PostSpawnSetup() { }
+        public virtual void PostExposeData() { }
         public virtual string CompInspectStringExtra() => null;
     }
 
@@ -398,6 +399,7 @@ namespace Verse
             {
                 factionInt = Find.FactionManager.AllFactionsInViewOrder.FirstOrDefault(f => f.GetUniqueLoadID() == faction);
             }
+            foreach (ThingComp c in comps) c.PostExposeData();
         }
     }
 
@@ -748,7 +750,7 @@ namespace Verse
 
     public static class Mouse
     {
-        public static bool IsOver(Rect rect) => rect.Contains(Event.current.mousePosition);
+        public static bool IsOver(Rect rect) => GUI.MouseIn(rect);
     }
 
     public static class TooltipHandler

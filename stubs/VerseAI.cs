@@ -130,6 +130,19 @@ namespace Verse.AI
         }
     }
 
+    /// <summary>A wild pawn with nothing to do now and then walks to a standable cell nearby.</summary>
+    public class JobDriver_Wander : JobDriver
+    {
+        public static readonly JobDef Def = new JobDef { defName = "Wander", driverClass = typeof(JobDriver_Wander) };
+
+        protected override IEnumerable<Toil> MakeNewToils()
+        {
+            Toil toil = new Toil { defaultCompleteMode = ToilCompleteMode.PatherArrival };
+            toil.initAction = () => pawn.pather.StartPath(CellFinder.RandomClosewalkCellNear(pawn.Position, 8));
+            yield return toil;
+        }
+    }
+
     public class Pawn_JobTracker
     {
         private readonly Pawn pawn;
@@ -144,6 +157,7 @@ namespace Verse.AI
             JobDriver driver = curDriver;
             curJob = null;
             curDriver = null;
+            pawn.pather.StopDead();
             driver.Cleanup();
             foreach (Thing t in Find.Map.reservations.Where(r => r.Value == pawn).Select(r => r.Key).ToList()) Find.Map.reservations.Remove(t);
         }
@@ -152,6 +166,7 @@ namespace Verse.AI
 
         public void JobTrackerTick()
         {
+            if (curJob == null && jobQueue.Count == 0 && pawn.Faction == null && Rand.Range(0, 200) == 0) jobQueue.Add(new Job(JobDriver_Wander.Def, default));
             if (curJob == null && jobQueue.Count > 0)
             {
                 curJob = jobQueue[0];
@@ -175,21 +190,24 @@ namespace Verse.AI
         public Pawn_PathFollower(Pawn pawn) { this.pawn = pawn; }
         public bool Moving => moving;
 
+        /// <summary>nextCell is the cell the pawn steps onto on its next tick.</summary>
         public void StartPath(IntVec3 dest)
         {
             destination = dest;
             moving = pawn.Position != dest;
+            nextCell = StepFrom(pawn.Position);
         }
 
         public void StopDead() => moving = false;
 
+        private IntVec3 StepFrom(IntVec3 p) => p + new IntVec3(Math.Sign(destination.x - p.x), 0, Math.Sign(destination.z - p.z));
+
         public void PatherTick()
         {
             if (!moving) return;
-            IntVec3 p = pawn.Position;
-            nextCell = p + new IntVec3(Math.Sign(destination.x - p.x), 0, Math.Sign(destination.z - p.z));
             pawn.Position = nextCell;
             moving = nextCell != destination;
+            nextCell = StepFrom(nextCell);
         }
     }
 

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using BiomeOcean;
 using RimWorld.Planet;
@@ -114,10 +116,16 @@ public class OceanTests
         return g.Do("look " + m.Groups[1].Value + " " + m.Groups[2].Value);
     }
 
+    /// <summary>A wandering fish stops before leaving its patch; had it stepped off, it would
+    /// most likely be moved onto the larger shallows to the east.</summary>
     [Fact]
-    public void FishIsMovedOntoShallowsAndDiesWithoutThem()
+    public void FishWandersOnItsShallowsIsMovedOntoShallowsAndDiesWithoutThem()
     {
         using Game g = new Game();
+        g.Do("terrain WaterShallow 40 40 45 45", "terrain WaterShallow 60 0 99 99", "spawn Fish 42 42");
+        List<string> cells = Enumerable.Range(0, 10).Select(_ => Regex.Match(g.Do("tick 500", "look"), @"Fish at \((\d+), 0, (\d+)\)")).Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).ToList();
+        Assert.All(cells, c => Assert.Matches("^4[0-5] 4[0-5]$", c));
+        Assert.True(cells.Distinct().Count() > 3);
         Assert.Contains("Terrain WaterShallow", SpawnOnLandInShallows(g, "Fish"));
         string o = g.Do("terrain Sand 0 0 99 99", "tick 1", "look");
         Assert.Contains("Fish died.", o);
