@@ -137,8 +137,11 @@ public static class Host
         return c.InBounds() ? c : throw new Refusal("Cell " + c + " is outside the map.");
     }
 
-    private static T Pick<T>(List<T> list, string n) =>
-        int.Parse(n) >= 1 && int.Parse(n) <= list.Count ? list[int.Parse(n) - 1] : throw new Refusal("There is no number " + n + " here.");
+    private static T Pick<T>(List<T> list, string n)
+    {
+        int i = int.Parse(n);
+        return i >= 1 && i <= list.Count ? list[i - 1] : throw new Refusal("There is no number " + n + " here.");
+    }
 
     private static T Named<T>(string defName) where T : Def
     {
@@ -168,8 +171,9 @@ public static class Host
                 FactionDef fdef = Named<FactionDef>(a[1]);
                 if (fdef == null) break;
                 List<Faction> all = Find.FactionManager.AllFactionsInViewOrder;
-                if (int.Parse(a[2]) < 0 || int.Parse(a[2]) >= Find.World.grid.squares.Count) throw new Refusal("There is no square " + a[2] + ".");
-                Faction fac = new Faction { def = fdef, homeSquare = int.Parse(a[2]), goodwill = a.Length > 3 ? float.Parse(a[3]) : 0f, loadID = all.Count };
+                int square = int.Parse(a[2]);
+                if (square < 0 || square >= Find.World.grid.squares.Count) throw new Refusal("There is no square " + a[2] + ".");
+                Faction fac = new Faction { def = fdef, homeSquare = square, goodwill = a.Length > 3 ? float.Parse(a[3]) : 0f, loadID = all.Count };
                 fac.name = fdef.LabelCap + " " + fac.loadID;
                 all.Add(fac);
                 Console.WriteLine("Faction " + fac.name + " at square " + fac.homeSquare + ", goodwill " + fac.goodwill);
@@ -195,8 +199,9 @@ public static class Host
                 foreach (CompPowerTrader comp in Find.ThingGrid.ThingsListAt(Cell(a[1], a[2])).Select(t => t.GetComp<CompPowerTrader>()).Where(c => c != null)) comp.PowerOn = a[3] == "on";
                 break;
             case "destroy":
-                List<Thing> here = Find.ThingGrid.ThingsListAt(Cell(a[1], a[2])).ToList();
-                if (here.Count == 0) Console.WriteLine("Nothing stands at " + Cell(a[1], a[2]) + ".");
+                IntVec3 cell = Cell(a[1], a[2]);
+                List<Thing> here = Find.ThingGrid.ThingsListAt(cell).ToList();
+                if (here.Count == 0) Console.WriteLine("Nothing stands at " + cell + ".");
                 foreach (Thing t in here)
                 {
                     t.Destroy();
