@@ -64,6 +64,7 @@ namespace UnityEngine
     {
         public static int RoundToInt(float f) => (int)System.Math.Round(f, System.MidpointRounding.ToEven);
         public static float Max(float a, float b) => a > b ? a : b;
+        public static int Min(int a, int b) => a < b ? a : b;
         public static float Clamp(float f, float min, float max) => f < min ? min : f > max ? max : f;
     }
 

@@ -70,14 +70,14 @@ namespace BiomeOcean
 
 		private void CollectorSand()
 		{
-			// Adds the batch to the first SeaSand stack on the interaction cell. A new stack is
-			// spawned only when none is there.
+			// Adds the batch to the first SeaSand stack on the interaction cell, up to its stack
+			// limit. A new stack is spawned only when none is there.
 			Thing seaSand = FindSeaSand;
 			int num;
 			if (seaSand != null)
 			{
 				num = Rand.Range(5, 15);
-				seaSand.stackCount  += num;
+				seaSand.stackCount  = Mathf.Min(seaSand.stackCount + num, SeaSandDef.stackLimit);
 			}
 			else
 			{

@@ -70,13 +70,13 @@ namespace BiomeOcean
 			{
 				var hoge = pather.nextCell - Position;
 				if (hoge.x <= -1) hoge.x = Random.Range(1, 2);
-				if (hoge.x >= 1) hoge.x = Random.Range(1, 2);
-				if (hoge.y <= -1) hoge.y = Random.Range(1, 2);
-				if (hoge.y >= 1) hoge.y = -Random.Range(1, 2);
+				else if (hoge.x >= 1) hoge.x = -Random.Range(1, 2);
+				if (hoge.z <= -1) hoge.z = Random.Range(1, 2);
+				else if (hoge.z >= 1) hoge.z = -Random.Range(1, 2);
 				IntVec3 result = Position + hoge;
 
 				if (result.Impassable() == false &&
-					Find.TerrainGrid.TerrainAt(pather.nextCell) == Terrain) //目的地　を　現在位置+リットから移動範囲予測　に代入
+					Find.TerrainGrid.TerrainAt(result) == Terrain) //目的地　を　現在位置+リットから移動範囲予測　に代入
 				{
 					pather.nextCell = result;
 				}
