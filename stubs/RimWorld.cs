@@ -129,12 +129,6 @@ namespace RimWorld
         public static QualityCategory RandomGeneratedGearQuality(PawnKindDef pawnKind) => (QualityCategory)Rand.RangeInclusive(1, 6);
     }
 
-    public static class StoreUtility
-    {
-        /// <summary>There are no storage buildings here, so nothing is stored in one.</summary>
-        public static Building StoringBuilding(Thing t) => null;
-    }
-
     public enum ApparelLayer { OnSkin, Middle, Shell, Overhead }
     public enum BodyType { Male }
 

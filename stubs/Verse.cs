@@ -672,6 +672,7 @@ namespace Verse
         {
             if (typeof(Def).IsAssignableFrom(type)) return GenDefDatabase.GetDef(type, text);
             if (type == typeof(IntVec3)) return IntVec3.FromString(text);
+            if (type == typeof(Color)) { float[] v = text.Trim('R', 'G', 'B', 'A', '(', ')').Split(',').Select(f => float.Parse(f, CultureInfo.InvariantCulture)).ToArray(); return new Color(v[0], v[1], v[2], v[3]); }
             if (type.IsEnum) return Enum.Parse(type, text);
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }

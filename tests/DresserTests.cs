@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -27,6 +28,10 @@ public class DresserTests
         g.Do("gizmo 30 30 1");
         Assert.Equal("Apparel/ShirtBasic_Male, Apparel/SimpleHelmet", Drawn(g, "35 35"));
         Assert.Contains("Helmets are hidden.", g.Do("gizmo 30 30 1", "save /tmp/dresser.xml", "gizmo 30 30 1", "load /tmp/dresser.xml", "look 30 30"));
+        string save = File.ReadAllText("/tmp/dresser.xml").Replace("<Uniform />", "<Uniform><li><ID>7</ID><Color>RGBA(0.500, 0.000, 1.000, 1.000)</Color></li></Uniform>");
+        File.WriteAllText("/tmp/dresser.xml", save);
+        g.Do("load /tmp/dresser.xml", "save /tmp/dresser.xml");
+        Assert.Matches(@"<Uniform>\s*<li>\s*<ID>7</ID>\s*<Color>RGBA\(0.500, 0.000, 1.000, 1.000\)</Color>", File.ReadAllText("/tmp/dresser.xml"));
     }
 
     [Fact]
@@ -52,6 +57,8 @@ public class DresserTests
         g.Do("click 200 70", "click 60 250", "type 0", "close");
         Assert.Equal("RGBA(1.000, 0.000, 1.000, 1.000)", Worn(g, "30 29", "Apparel_BasicShirt"));
         Assert.Equal("RGBA(1.000, 0.000, 1.000, 1.000)", Worn(g, "30 29", "Apparel_SimpleHelmet"));
+        using Game bare = new Game();
+        Assert.Contains("Window ColourUI", bare.Do("spawn Dresser 30 30", "colonist 35 35", "menu 30 30 1", "tick 70", "click 200 70", "ui"));
     }
 
     [Fact]

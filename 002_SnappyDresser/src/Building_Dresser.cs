@@ -14,18 +14,14 @@ namespace Snappy_Dresser
         JobDef GetDressed = DefDatabase<JobDef>.GetNamed("GetDressed");
 
         /// <summary>
-        /// Static, so one list is shared by every dresser and across maps. Each dresser's
-        /// ExposeData reads and writes this same list.
+        /// Each dresser reads and writes its own list, so nothing carries over into another game.
         /// </summary>
-        public static List<UniformItem> UniformColours = new List<UniformItem>();
+        public List<UniformItem> UniformColours = new List<UniformItem>();
 
         public override void ExposeData()
         {
             base.ExposeData();
-            Scribe_Collections.LookList<UniformItem>(ref UniformColours, "Uniform", LookMode.Deep, new object[]
-            {
-               StoreUtility.StoringBuilding(this)
-            });
+            Scribe_Collections.LookList<UniformItem>(ref UniformColours, "Uniform", LookMode.Deep);
 
               Scribe_Values.LookValue<bool>(ref this.invisibleHelm, "invisibleHelm", false, false);
             // A save without a "Uniform" node leaves the list null. Resetting it to an empty list
@@ -68,6 +64,10 @@ namespace Snappy_Dresser
             item.action = ToggleStarted;
             // A fixed group key lets several selected dressers share one toggle button.
             item.groupKey = 887767441;
+            foreach (Gizmo gizmo in base.GetGizmos())
+            {
+                yield return gizmo;
+            }
             yield return item;
         }
 
@@ -158,7 +158,7 @@ namespace Snappy_Dresser
             // option with no action.
             if (!myPawn.CanReserve(this, 1))
             {
-                FloatMenuOption cannotUseReserved = new FloatMenuOption("CannotUseReserved", null);
+                FloatMenuOption cannotUseReserved = new FloatMenuOption("CannotUseReserved".Translate(), null);
                 return new List<FloatMenuOption>
                 {
                     cannotUseReserved
@@ -166,7 +166,7 @@ namespace Snappy_Dresser
             }
             if (!myPawn.CanReach(this, PathEndMode.Touch, Danger.Deadly, false, TraverseMode.ByPawn))
             {
-                FloatMenuOption cannotUseNoPath = new FloatMenuOption("CannotUseNoPath", null);
+                FloatMenuOption cannotUseNoPath = new FloatMenuOption("CannotUseNoPath".Translate(), null);
                 return new List<FloatMenuOption>
                 {
                     cannotUseNoPath

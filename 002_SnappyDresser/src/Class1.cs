@@ -6,16 +6,30 @@ using RimWorld;
 
 namespace Snappy_Dresser
 {
-    public class UniformItem
+    public class UniformItem : IExposable
     {
+        public UniformItem()
+        {
+        }
+
         public UniformItem(int ThingID, Color c)
         {
-
+            ID = ThingID;
+            Color = c;
         }
 
         public int ID { get; set; }
         public Color Color { get; set; }
 
+        public void ExposeData()
+        {
+            int id = ID;
+            Color color = Color;
+            Scribe_Values.LookValue(ref id, "ID");
+            Scribe_Values.LookValue(ref color, "Color");
+            ID = id;
+            Color = color;
+        }
     }
 
     /// <summary>

@@ -43,8 +43,7 @@ namespace Snappy_Dresser
         }
 
         /// <summary>
-        /// The list must be non-empty, since First() throws on an empty list. The starting colour
-        /// is taken from the first item.
+        /// The starting colour is taken from the first item, or white when the list is empty.
         /// </summary>
         public ColourUI(List<Apparel> a1)
         {
@@ -57,8 +56,8 @@ namespace Snappy_Dresser
             this.doCloseX = true;
             this.forcePause = true;
 
-            this.a = a1.First();
-            this.c = a.DrawColor;
+            this.a = a1.FirstOrDefault();
+            this.c = a == null ? Color.white : a.DrawColor;
 
             this.a1 = a1;
 
