@@ -235,7 +235,9 @@ namespace RimWorld
     public class Pawn_TraderTracker
     {
         public TraderKindDef traderKind;
-        public List<Thing> Goods = new List<Thing>();
+        public List<Thing> stock = new List<Thing>();
+        /// <summary>A destroyed thing leaves the stock it was in.</summary>
+        public IEnumerable<Thing> Goods => stock.Where(t => !t.Destroyed);
     }
 
     public class PawnGenerationRequest
@@ -435,7 +437,7 @@ namespace RimWorld
                 if (f.def.caravanTraderKinds.Count == 0) return pawns;
                 Pawn trader = PawnGenerator.GeneratePawn(f.def.basicMemberKind, f);
                 trader.trader = new Pawn_TraderTracker { traderKind = f.def.caravanTraderKinds.RandomElement() };
-                foreach (StockGenerator gen in trader.trader.traderKind.stockGenerators.ToList()) trader.trader.Goods.AddRange(gen.GenerateThings());
+                foreach (StockGenerator gen in trader.trader.traderKind.stockGenerators.ToList()) trader.trader.stock.AddRange(gen.GenerateThings());
                 pawns.Add(trader);
             }
             for (int i = 0; i < 2; i++) pawns.Add(PawnGenerator.GeneratePawn(f.def.basicMemberKind, f));

@@ -472,7 +472,7 @@ namespace Verse
         }
 
         public void QueueJob(Job job) => jobs.jobQueue.Add(job);
-        public void AddToStock(Thing thing) => trader.Goods.Add(thing);
+        public void AddToStock(Thing thing) => trader.stock.Add(thing);
 
         public override void ExposeData()
         {

@@ -51,10 +51,10 @@ public sealed class Game : IDisposable
         return sb.ToString();
     }
 
-    /// <summary>The look output of every pawn that trades.</summary>
+    /// <summary>The look output of every pawn that trades, one pawn each.</summary>
     public List<string> Traders() =>
         Regex.Matches(Do("look"), @"^(?:Villager|Slave) at \((\d+), 0, (\d+)\)", RegexOptions.Multiline).Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).Distinct()
-            .Select(c => Do("look " + c)).Where(o => o.Contains("trader kind")).ToList();
+            .SelectMany(c => Regex.Split(Do("look " + c), @"\n(?=\S)")).Where(o => o.Contains("trader kind")).ToList();
 
     public static float Number(string text, string pattern) => float.Parse(Regex.Match(text, pattern).Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
 

@@ -50,10 +50,14 @@ public class TradeTests
         Assert.Matches(@"Label \(450,\d+ 714x25\) weapons \(Medieval\+\)", tribe);
         Assert.Matches(@"Label \(450,\d+ 714x25\) apparel \(Medieval\+\)", tribe);
         Assert.Matches(@"Label \(50,\d+ 714x25\) crops \(", tribe);
-        Assert.Contains("weapons (Ultra+)", g.Do("close", "click 100 300", "ui"));
+        string spacer = g.Do("close", "click 100 300", "ui");
+        Assert.Contains("weapons (Ultra+)", spacer);
         string iceSheet = g.Do("close", "click 100 220", "ui");
         Assert.Matches(@"Label \(450,\d+ 714x25\) wood \(", iceSheet);
         Assert.DoesNotMatch(@"Label \(50,\d+ 714x25\) wood", iceSheet);
+        // Of the friendly factions, one alone trades in slaves (exported and imported) and parts.
+        string outlander = g.Do("close", "click 100 140", "ui");
+        Assert.Equal(3, Regex.Matches(tribe + outlander + spacer, @"\) (slaves|live organs|prosthetics)\n").Count);
 
         FactionTradeDetails details = new FactionTradeDetails(null);
         Assert.Equal(new[] { "none", "few", "little", "some", "some", "lots", "lots", "plentiful", "plentiful", "YOU SHOULD NOT SEE THIS" }, Enumerable.Range(0, 10).Select(details.LevelToWord));
@@ -118,6 +122,14 @@ public class TradeTests
         Assert.Contains("Synthread", Deals(spacer));
         Assert.DoesNotContain("TradePost", Deals(spacer));
         Assert.DoesNotContain("Silver", Deals(tribe));
+
+        // Two spacer enclaves share a caravan kind; only the one that trades in parts deals in them.
+        using Game two = World();
+        two.Do("faction Spacer 1 10", "menu 50 50 1", "click 10 290", "click 10 370", "close", "tick 600000");
+        List<string> spacers = two.Traders();
+        Assert.Equal(2, spacers.Count);
+        Assert.All(spacers, t => Assert.Contains("trader kind Caravan_Outlander_CombatSupplier", t));
+        Assert.Single(spacers, t => Deals(t).Contains("Heart"));
     }
 
     [Fact]
@@ -153,10 +165,11 @@ public class TradeTests
         Assert.Equal(details, g.Do("click 100 60", "ui"));
     }
 
+    /// <summary>The flare gun from tests/SpareGun has no ammo set, and is skipped.</summary>
     [Fact]
     public void CombatRealismAmmoComesWithItsGuns()
     {
-        using Game g = new Game("001_BiomeOcean", "002_SnappyDresser", "003_WelbeLia", "stubs/CombatRealism");
+        using Game g = new Game("001_BiomeOcean", "002_SnappyDresser", "003_WelbeLia", "stubs/CombatRealism", "tests/SpareGun");
         g.Do("square 100 10 1000 Flat", "square 100 25 1500 Mountainous", "faction Outlander 0 30", "faction Spacer 1 10", "faction Spacer 0 10", "faction Spacer 1 10",
             "spawn TradePost 50 50", "menu 50 50 1", "click 10 130", "click 10 210", "click 10 290", "close", "tick 1500000");
         List<string> traders = g.Traders();

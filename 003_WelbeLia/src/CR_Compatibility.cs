@@ -154,10 +154,9 @@ namespace WelbeLia
                                 for (int i = 0; i < fields.Length; i++)
                                 {
                                     string name = fields[i].Name;
-                                    // GetValue returns null for unset fields, and ToString on that
-                                    // throws.
-                                    string something = fields[i].GetValue(comp).ToString();
-                                    if (name == "ammoSet")
+                                    // GetValue returns null for unset fields, which are skipped.
+                                    string something = fields[i].GetValue(comp)?.ToString();
+                                    if (name == "ammoSet" && something != null)
                                     {
                                         FieldInfo[] ammoSetFields = fields[i].FieldType.GetFields();
                                         for (int ammocnt = 0; ammocnt < ammoSetFields.Length; ammocnt++)

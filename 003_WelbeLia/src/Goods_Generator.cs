@@ -355,9 +355,8 @@ namespace WelbeLia
 		public void MakeFactionGoods()
 		{
 			
-			// factionpartprice and tmppart keep their value across factions unless a roll resets
-			// them, so a faction whose roll sets nothing inherits the component price of the
-			// faction before it.
+			// factionpartprice is set back to Expensive for each faction, so a faction whose roll
+			// sets nothing does not inherit the component price of the faction before it.
 			PriceType factionpartprice = PriceType.Expensive;
 
 			
@@ -369,7 +368,9 @@ namespace WelbeLia
 
 			// Seeding from the stored seed makes every later Rand call repeat the same faction
 			// goods on each load; the seed is only drawn once, while it still holds -1, and any
-			// change to the order of Rand calls below changes what a saved world produces.
+			// change to the order of Rand calls below changes what a saved world produces. The
+			// game's own random sequence is reseeded from gameseed at the end.
+			int gameseed = Rand.RangeInclusive(1, 100000);
 			Rand.Seed = WelbeLiaData.randomseed;
 
 			WelbeLiaData.data = new List<Faction_Goods>();
@@ -548,6 +549,7 @@ namespace WelbeLia
 				
 					Faction_Goods fg = new Faction_Goods();
 					fg.faction = f;
+					factionpartprice = PriceType.Expensive;
 					fg.ticks_since_caravan = 0;
 					fg.ticks_to_next_caravan = Rand.RangeInclusive(1200,2400);
 					
@@ -666,8 +668,7 @@ namespace WelbeLia
 				{
 					fg.stonelevel += Rand.RangeInclusive(4,8);
 					materialsize-=2;
-					// textilelevel is decremented here but set to 6 further down, so the value
-					// after this method is always 6.
+					// textilelevel is decremented here, and 6 is added to it further down.
 					fg.textilelevel--;
 				}
 				
@@ -699,7 +700,7 @@ namespace WelbeLia
 				
 				// food is the one I can guarantee everyone has so i'll put it in the beginning.
 				fg.croplevel = 5;
-				fg.textilelevel = 6;
+				fg.textilelevel += 6;
 				
 										
 				tmplist = new List<ThingDef>(planteats);
@@ -939,10 +940,10 @@ namespace WelbeLia
 				PriceType tmpnormpart = PriceType.Normal;
 				PriceType tmppart = PriceType.Normal;
 				
-				if(!fg.faction.HostileTo(Faction.OfColony) && hasTech == false)
+				if(!fg.faction.HostileTo(Faction.OfColony))
 				{
 				
-				if(fg.faction.def.techLevel >= TechLevel.Industrial)
+				if(hasTech == false && fg.faction.def.techLevel >= TechLevel.Industrial)
 				{
 					
 					// only one friendly faction on a world can have part trading rights
@@ -1103,6 +1104,7 @@ namespace WelbeLia
 			
 			
 			Log.Message("WelbeLia:  Faction goods & trade data has been set up.");
+			Rand.Seed = gameseed;
 			WelbeLiaData.dataGenerated = true;
 		}
     

@@ -394,7 +394,9 @@ namespace WelbeLia
                 if (fg.faction == p.Faction)
                 {
                     // Clearing the generators first means only the handlers added below decide
-                    // what this trader buys and sells.
+                    // what this trader buys and sells. The trader gets its own copy of its kind,
+                    // so the shared def and every other trader of that kind keep theirs.
+                    p.trader.traderKind = new TraderKindDef { defName = p.trader.traderKind.defName, label = p.trader.traderKind.label };
                     p.trader.traderKind.stockGenerators.Clear();
 
                     //Silver, need some cash to buy their favorit goodies
@@ -629,7 +631,7 @@ namespace WelbeLia
                             }
                         }
                         //Add basic implants
-                        if ((int)fg.faction.def.techLevel < (int)TechLevel.Industrial && !WelbeLiaData.basicimplants.NullOrEmpty())
+                        if ((int)fg.faction.def.techLevel <= (int)TechLevel.Industrial && !WelbeLiaData.basicimplants.NullOrEmpty())
                         {
                             partquant = Rand.RangeInclusive(1, 4);
                             for (int i = 0; i < partquant; i++)
@@ -668,12 +670,11 @@ namespace WelbeLia
         }
 
         /// <summary>
-        /// Destroys every pawn among the trader's goods; other goods are left in place. Always
-        /// returns true.
+        /// Destroys everything among the trader's goods, pawns included. Always returns true.
         /// </summary>
         public bool ClearTradeInventory(Pawn p)
         {
-            // Goods are copied first because destroying pawns during enumeration would alter the
+            // Goods are copied first because destroying them during enumeration would alter the
             // collection being walked.
             List<Thing> itemstoremove = new List<Thing>();
             foreach (Thing t in p.trader.Goods)
@@ -682,10 +683,10 @@ namespace WelbeLia
             }
             for (int i = 0; i < itemstoremove.Count; i++)
             {
-                Pawn tempPawn = itemstoremove[i] as Pawn;
-                if (tempPawn != null)
+                Thing tempThing = itemstoremove[i];
+                if (tempThing != null)
                 {
-                    tempPawn.Destroy();
+                    tempThing.Destroy();
                 }
 
             }
