@@ -710,14 +710,13 @@ namespace WelbeLia
 				{
 				
 					
-					if(!planteats.NullOrEmpty<ThingDef>())
+					if(!tmplist.NullOrEmpty<ThingDef>())
 					{
 						
 						// Picks without repetition: each chosen crop is removed from tmplist, so
 						// what is left goes to the normal-price handler below and no crop lands in
-						// both handlers. The NullOrEmpty check is on planteats, not tmplist, so a
-						// materialsize greater than the number of crops makes Rand.Range(0, 0)
-						// index an empty list.
+						// both handlers. A materialsize greater than the number of crops stops
+						// picking once tmplist is empty.
 						size = Rand.Range(0, tmplist.Count);
 						fg.crops.Add(tmplist[size]);
 						sh.AddHandledItem(tmplist[size]);
