@@ -58,7 +58,7 @@ namespace BiomeOcean
 				if (ticksSinceExpand >= 20)
 
 				{
-					CollectorSand();
+					CollectSand();
                     ticksSinceExpand = 0;
                 }
 
@@ -68,16 +68,16 @@ namespace BiomeOcean
 			}
 		}
 
-		private void CollectorSand()
+		private void CollectSand()
 		{
 			// Adds the batch to the first SeaSand stack on the interaction cell, up to its stack
 			// limit. A new stack is spawned only when none is there.
 			Thing seaSand = FindSeaSand;
-			int num;
+			int amount;
 			if (seaSand != null)
 			{
-				num = Rand.Range(5, 15);
-				seaSand.stackCount  = Mathf.Min(seaSand.stackCount + num, SeaSandDef.stackLimit);
+				amount = Rand.Range(5, 15);
+				seaSand.stackCount  = Mathf.Min(seaSand.stackCount + amount, SeaSandDef.stackLimit);
 			}
 			else
 			{

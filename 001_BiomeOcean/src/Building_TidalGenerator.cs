@@ -14,13 +14,13 @@ namespace BiomeOcean
     {
         private string info = "TidalGenerator.StatusTest".Translate();
 
-        public int updateWeatherEveryXTicks = 250;
+        public int updateOutputEveryXTicks = 250;
 
-        private int ticksSinceWeatherUpdate;
+        private int ticksSinceOutputUpdate;
 
         private float cachedPowerOutput;
 
-        private int Burnticks = 40;
+        private int puffTicks = 40;
 
         private float spinPosition;
 
@@ -30,10 +30,10 @@ namespace BiomeOcean
         /// </summary>
         private float PowerPercent => powerComp.PowerOutput / (-powerComp.Props.basePowerConsumption * 20f);
 
-        private static readonly Material WindTurbineBarFilledMat =
+        private static readonly Material PowerBarFilledMat =
             SolidColorMaterials.SimpleSolidColorMaterial(new Color(0.5f, 0.475f, 0.1f));
 
-        private static readonly Material WindTurbineBarUnfilledMat =
+        private static readonly Material PowerBarUnfilledMat =
             SolidColorMaterials.SimpleSolidColorMaterial(new Color(0.153f, 0.153f, 0.153f));
 
         private static Vector2 BarSize;
@@ -47,8 +47,8 @@ namespace BiomeOcean
             r.center = DrawPos + Vector3.up * 0.1f;
             r.size = BarSize;
             r.fillPercent = PowerPercent;
-            r.filledMat = WindTurbineBarFilledMat;
-            r.unfilledMat = WindTurbineBarUnfilledMat;
+            r.filledMat = PowerBarFilledMat;
+            r.unfilledMat = PowerBarUnfilledMat;
             r.margin = 0.15f;
             Rot4 rotation = base.Rotation;
             rotation.Rotate(RotationDirection.Clockwise);
@@ -70,18 +70,13 @@ namespace BiomeOcean
         {
             base.Tick();
 
-            IntVec3 vect = new IntVec3();
-            TerrainDef def1 = null;
-            DefDatabase<TerrainDef>.GetNamed("WaterSea");
-
-            Burnticks--;
+            puffTicks--;
             // Offsets z = -1 and z = 0 are the two cells checked. The early return also skips the
             // puff and reroll counters.
-            for (int x = -1; x <= 0; x++)
+            for (int z = -1; z <= 0; z++)
             {
-                vect = this.Position + new IntVec3(0, 0, x).RotatedBy(this.Rotation);
-                def1 = Find.TerrainGrid.TerrainAt(vect);
-                if (def1 != TerrainDef.Named("WaterSea"))
+                TerrainDef terrain = Find.TerrainGrid.TerrainAt(this.Position + new IntVec3(0, 0, z).RotatedBy(this.Rotation));
+                if (terrain != TerrainDef.Named("WaterSea"))
                 {
                     info = "TidalGenerator.NoContactSea".Translate();
                     this.powerComp.PowerOutput = 0;
@@ -97,27 +92,27 @@ namespace BiomeOcean
             {
                 // After the first 40 ticks, throws 8 puffs every 20 ticks along both long sides (x
                 // = ±1, z from -1 to 2).
-                if (!(this.Burnticks > 0))
+                if (!(this.puffTicks > 0))
                 {
-                    for (int x = -1; x <= 2; x++)
+                    for (int z = -1; z <= 2; z++)
                     {
-                        vect = this.Position + new IntVec3(1, 0, x).RotatedBy(this.Rotation);
-                        MoteThrower.ThrowDustPuff(vect.ToVector3Shifted(), 1f);
-                        vect = this.Position + new IntVec3(-1, 0, x).RotatedBy(this.Rotation);
-                        MoteThrower.ThrowDustPuff(vect.ToVector3Shifted(), 1f);
+                        IntVec3 cell = this.Position + new IntVec3(1, 0, z).RotatedBy(this.Rotation);
+                        MoteThrower.ThrowDustPuff(cell.ToVector3Shifted(), 1f);
+                        cell = this.Position + new IntVec3(-1, 0, z).RotatedBy(this.Rotation);
+                        MoteThrower.ThrowDustPuff(cell.ToVector3Shifted(), 1f);
                     }
-                    this.Burnticks = 20;
+                    this.puffTicks = 20;
                 }
 
-                this.ticksSinceWeatherUpdate++;
+                this.ticksSinceOutputUpdate++;
                 // Rerolls every 250 ticks. With base -100 and a factor of 17, output is 1700 and
                 // the status is Low; it shows High only above 18.
-                if (this.ticksSinceWeatherUpdate >= this.updateWeatherEveryXTicks)
+                if (this.ticksSinceOutputUpdate >= this.updateOutputEveryXTicks)
                 {
-                    float num = UnityEngine.Random.Range(15f, 20f);
-                    this.ticksSinceWeatherUpdate = 0;
-                    this.cachedPowerOutput = -(this.powerComp.Props.basePowerConsumption * num);
-                    if (num > 18.0f)
+                    float factor = UnityEngine.Random.Range(15f, 20f);
+                    this.ticksSinceOutputUpdate = 0;
+                    this.cachedPowerOutput = -(this.powerComp.Props.basePowerConsumption * factor);
+                    if (factor > 18.0f)
                     {
                         info = "TidalGenerator.StatusHigh".Translate();
                     }

@@ -21,7 +21,7 @@ namespace BiomeOcean
 			{
 				// Tries up to 70 random cells. If none is passable WaterShallow, it is destroyed
 				// on spawn.
-				for (int num = 0; num < 70; num++)
+				for (int i = 0; i < 70; i++)
 				{
                     IntVec3 randomCell = CellFinder.RandomClosewalkCellNear(Position, 70);
 					if (Find.TerrainGrid.TerrainAt(randomCell) == WaterShallow && randomCell.Impassable() == false)
@@ -48,7 +48,7 @@ namespace BiomeOcean
 			// tries fail, it is killed rather than vanished.
 			if (Find.TerrainGrid.TerrainAt(Position) != Terrain)
 			{
-				for (int num = 0; num < 70; num++)
+				for (int i = 0; i < 70; i++)
 				{
 					IntVec3 randomCell = CellFinder.RandomClosewalkCellNear(Position, 70);
 					if (Find.TerrainGrid.TerrainAt(randomCell) == Terrain && randomCell.Impassable() is false)
@@ -68,12 +68,12 @@ namespace BiomeOcean
 			}
 			if (moving && Find.TerrainGrid.TerrainAt(pather.nextCell) != Terrain)//目的地が海じゃかったら
 			{
-				var hoge = pather.nextCell - Position;
-				if (hoge.x <= -1) hoge.x = Random.Range(1, 2);
-				else if (hoge.x >= 1) hoge.x = -Random.Range(1, 2);
-				if (hoge.z <= -1) hoge.z = Random.Range(1, 2);
-				else if (hoge.z >= 1) hoge.z = -Random.Range(1, 2);
-				IntVec3 result = Position + hoge;
+				var step = pather.nextCell - Position;
+				if (step.x <= -1) step.x = Random.Range(1, 2);
+				else if (step.x >= 1) step.x = -Random.Range(1, 2);
+				if (step.z <= -1) step.z = Random.Range(1, 2);
+				else if (step.z >= 1) step.z = -Random.Range(1, 2);
+				IntVec3 result = Position + step;
 
 				if (result.Impassable() == false &&
 					Find.TerrainGrid.TerrainAt(result) == Terrain) //目的地　を　現在位置+リットから移動範囲予測　に代入

@@ -12,8 +12,6 @@ namespace BiomeOcean
         public override AcceptanceReport AllowsPlacing(BuildableDef checkingDef, IntVec3 loc, Rot4 rot)
         {
             string terrain = Find.TerrainGrid.TerrainAt(loc).defName;
-            IntVec3 vect = new IntVec3();
-            TerrainDef def1 = null;
             if (checkingDef.defName == "Pile" || checkingDef.defName == "SeaSandPump" || checkingDef.defName == "SeaSandCollector" || checkingDef.defName == "BPile" || checkingDef.defName == "Ship")
             {
                 // A ship accepts any water, including shallow and deep, but not Pile or beach.
@@ -27,8 +25,7 @@ namespace BiomeOcean
                 {
                     // The cell one step toward -z after rotation. The collector is refused if that
                     // cell is water, marsh or beach.
-                    vect = loc + new IntVec3(0, 0, -1).RotatedBy(rot);
-                    def1 = Find.TerrainGrid.TerrainAt(vect);
+                    TerrainDef interactionTerrain = Find.TerrainGrid.TerrainAt(loc + new IntVec3(0, 0, -1).RotatedBy(rot));
                     if (checkingDef.defName == "Ship" && terrain != "WaterShallow" && terrain != "WaterDeep" && terrain != "WaterSea")
                     {
                         return "PlaceWorker.MustWaterSeaOrPile".Translate();
@@ -45,7 +42,7 @@ namespace BiomeOcean
                     }
                     if (checkingDef.defName == "SeaSandCollector")
                     {
-                        if (def1 == TerrainDef.Named("WaterShallow") || def1 == TerrainDef.Named("WaterDeep") || def1 == TerrainDef.Named("Marsh") || def1 == TerrainDef.Named("WaterSea") || def1 == TerrainDef.Named("Seabeach"))
+                        if (interactionTerrain == TerrainDef.Named("WaterShallow") || interactionTerrain == TerrainDef.Named("WaterDeep") || interactionTerrain == TerrainDef.Named("Marsh") || interactionTerrain == TerrainDef.Named("WaterSea") || interactionTerrain == TerrainDef.Named("Seabeach"))
                         {
                             return new AcceptanceReport("PlaceWorker.InteractivePointMustshore".Translate());
                         }

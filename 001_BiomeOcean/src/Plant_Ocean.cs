@@ -16,7 +16,7 @@ namespace BiomeOcean
             TerrainDef Terrain = DefDatabase<TerrainDef>.GetNamed("WaterShallow");
             if (Find.TerrainGrid.TerrainAt(Position) != Terrain)
             {
-                for (int num = 0; num < 70; num++)
+                for (int i = 0; i < 70; i++)
                 {
                     IntVec3 randomCell = CellFinder.RandomClosewalkCellNear(Position, 70);
                     if (Find.TerrainGrid.TerrainAt(randomCell) == Terrain)
