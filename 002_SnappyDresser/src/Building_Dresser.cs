@@ -32,7 +32,7 @@ namespace Snappy_Dresser
             }
         }
 
-        public static Texture2D hideicon = ContentFinder<Texture2D>.Get("UI/HideIcon", true);
+        public static Texture2D hideIcon = ContentFinder<Texture2D>.Get("UI/HideIcon", true);
         public static Texture2D showIcon = ContentFinder<Texture2D>.Get("UI/ShowIcon", true);
 
         /// <summary>
@@ -40,19 +40,17 @@ namespace Snappy_Dresser
         /// rewritten each call to match the current invisibleHelm value.
         /// </summary>
         private Command_Action item = new Command_Action();
-        private int ticksSinceExpand = 5;
+        private int rareTicksSinceRemoval = 5;
         
         public override IEnumerable<Gizmo> GetGizmos()
         {
-            List<Gizmo> list = new List<Gizmo>();
-
             item.disabled = false;
 
             if (!invisibleHelm)
             {
                 item.defaultLabel = "Snappy.HideHelmLable".Translate();
                 item.defaultDesc = "Snappy.HideHelmDesc".Translate();
-                item.icon = hideicon;
+                item.icon = hideIcon;
             }
             else
             {
@@ -79,10 +77,10 @@ namespace Snappy_Dresser
         public void ToggleStarted()
         {
             invisibleHelm = !invisibleHelm;
-            ticksSinceExpand = 5;
+            rareTicksSinceRemoval = 5;
             if(!invisibleHelm)
             {
-                ticksSinceExpand = 0;
+                rareTicksSinceRemoval = 0;
                 RemoveHelmAll();
             }
         }
@@ -94,8 +92,8 @@ namespace Snappy_Dresser
         /// </summary>
         private void RemoveHelmAll()
         {
-            var Colonists = Find.MapPawns.FreeColonistsSpawned;
-            foreach (var pawn in Colonists)
+            var colonists = Find.MapPawns.FreeColonistsSpawned;
+            foreach (var pawn in colonists)
             {
                 if (!pawn.RaceProps.Humanlike) { break; }
                     if (!invisibleHelm)
@@ -104,16 +102,16 @@ namespace Snappy_Dresser
                     }
                     else
                     {
-                        var Apparel = pawn.apparel.WornApparelInDrawOrder;
-                        foreach (Apparel a in Apparel)
+                        var wornApparel = pawn.apparel.WornApparelInDrawOrder;
+                        foreach (Apparel a in wornApparel)
                         {
                             if (a.def.apparel.LastLayer == ApparelLayer.Overhead)
                             {
-                                ApparelGraphicRecord agr;
+                                ApparelGraphicRecord record;
                                 // The record is fetched for the wearer's own body type so that
                                 // Remove can match the entry already held in the cache.
-                                ApparelGraphicRecordGetter.TryGetGraphicApparel(a, a.wearer.story.BodyType, out agr);
-                                a.wearer.Drawer.renderer.graphics.apparelGraphics.Remove(agr);
+                                ApparelGraphicRecordGetter.TryGetGraphicApparel(a, a.wearer.story.BodyType, out record);
+                                a.wearer.Drawer.renderer.graphics.apparelGraphics.Remove(record);
 
                                 }
                             }
@@ -141,13 +139,13 @@ namespace Snappy_Dresser
         public override void TickRare()
         {
             base.TickRare();
-            ticksSinceExpand++;
+            rareTicksSinceRemoval++;
             // The counter is reset after each pass, so while hidden, helmets are stripped every
             // fifth rare tick.
-            if(ticksSinceExpand >= 5 && invisibleHelm)
+            if(rareTicksSinceRemoval >= 5 && invisibleHelm)
             {
                 RemoveHelmAll();
-                ticksSinceExpand = 0;
+                rareTicksSinceRemoval = 0;
             }
         }
 

@@ -12,10 +12,10 @@ namespace Snappy_Dresser
         {
         }
 
-        public UniformItem(int ThingID, Color c)
+        public UniformItem(int thingID, Color color)
         {
-            ID = ThingID;
-            Color = c;
+            ID = thingID;
+            Color = color;
         }
 
         public int ID { get; set; }
@@ -50,8 +50,8 @@ namespace Snappy_Dresser
 
             // The built count and the blueprint count are added together, so any single existing
             // dresser or blueprint blocks another.
-            int num = Find.ListerBuildings.allBuildingsColonist.Where(b => b.def == thingDef).Count() + Find.ListerThings.ThingsOfDef(thingDef.blueprintDef).Count;
-            if (num < 1)
+            int count = Find.ListerBuildings.allBuildingsColonist.Where(b => b.def == thingDef).Count() + Find.ListerThings.ThingsOfDef(thingDef.blueprintDef).Count;
+            if (count < 1)
             {
                 return true;
             }

@@ -16,17 +16,17 @@ namespace Snappy_Dresser
     {
         protected static readonly Vector2 WinSize = new Vector2(320f, 340f);
 
-        Apparel a;
-        List<Apparel> a1;
-        Color c;
+        Apparel apparel;
+        List<Apparel> apparelList;
+        Color colour;
 
         Texture2D colourPicker;
         Texture2D colourPresets;
-        Texture2D ctex;
+        Texture2D previewTex;
 
-        public ColourUI(Apparel a)
+        public ColourUI(Apparel apparel)
         {
-            ctex = new Texture2D(100, 20);
+            previewTex = new Texture2D(100, 20);
             colourPicker = ContentFinder<Texture2D>.Get("UI/Colourpicker_Texture");
             colourPresets = ContentFinder<Texture2D>.Get("UI/Presets");
 
@@ -35,19 +35,19 @@ namespace Snappy_Dresser
             this.doCloseX = true;
             this.forcePause = true;
 
-            this.a = a;
-            this.c = a.DrawColor;
+            this.apparel = apparel;
+            this.colour = apparel.DrawColor;
 
-            this.a1 = null;
+            this.apparelList = null;
 
         }
 
         /// <summary>
         /// The starting colour is taken from the first item, or white when the list is empty.
         /// </summary>
-        public ColourUI(List<Apparel> a1)
+        public ColourUI(List<Apparel> apparelList)
         {
-            ctex = new Texture2D(100, 20);
+            previewTex = new Texture2D(100, 20);
             colourPicker = ContentFinder<Texture2D>.Get("UI/Colourpicker_Texture");
             colourPresets = ContentFinder<Texture2D>.Get("UI/Presets");
 
@@ -56,10 +56,10 @@ namespace Snappy_Dresser
             this.doCloseX = true;
             this.forcePause = true;
 
-            this.a = a1.FirstOrDefault();
-            this.c = a == null ? Color.white : a.DrawColor;
+            this.apparel = apparelList.FirstOrDefault();
+            this.colour = apparel == null ? Color.white : apparel.DrawColor;
 
-            this.a1 = a1;
+            this.apparelList = apparelList;
 
         }
 
@@ -71,77 +71,71 @@ namespace Snappy_Dresser
             Rect full = new Rect(x+10, y, 300, 20);
             GUI.Label(full, "Snappy.ChoiceColor".Translate());
             full = new Rect(x, y + 20, 300, 20);
-            GUI.color = c;
-            GUI.Box(full, ctex);
+            GUI.color = colour;
+            GUI.Box(full, previewTex);
 
             GUI.color = Color.white;
-            Rect colourpicker = new Rect(0, 41 + y, 200, 200);
+            Rect pickerRect = new Rect(0, 41 + y, 200, 200);
             // RepeatButton returns true on every frame the mouse is held down, so dragging across
             // the texture keeps updating the colour.
-            if (GUI.RepeatButton(colourpicker, colourPicker, GUI.skin.label))
+            if (GUI.RepeatButton(pickerRect, colourPicker, GUI.skin.label))
             {
                 Vector2 p = Event.current.mousePosition;
-                var x1 = p.x - colourpicker.x;
-                var y1 = p.y - colourpicker.y;
+                var x1 = p.x - pickerRect.x;
+                var y1 = p.y - pickerRect.y;
 
                 // Converts from the 200-pixel rect to texture pixels. For example, with a
                 // 400-pixel texture the ratio is 2, so a click at x=50 reads pixel 100.
-                var ratx = (float)colourPicker.width / (float)(colourpicker.width + 0);
-                var raty = (float)colourPicker.height / (float)(colourpicker.height + 0);
+                var ratx = colourPicker.width / pickerRect.width;
+                var raty = colourPicker.height / pickerRect.height;
 
-                var p1 = (int)((x1) * ratx);
+                var p1 = (int)(x1 * ratx);
                 // GUI y grows downward while texture y grows upward, so the row is flipped. A
                 // click at the top (y1=0) reads the top texture row.
-                var p2 = (int)(((colourpicker.height) - (y1)) * raty);
+                var p2 = (int)((pickerRect.height - y1) * raty);
 
-                var cc = colourPicker.GetPixel(p1, p2);
-                c = cc;
+                colour = colourPicker.GetPixel(p1, p2);
             }
-            Rect colourpresets = new Rect(205, 41 + y, 100, 200);
-            if (GUI.RepeatButton(colourpresets, colourPresets, GUI.skin.label))
+            Rect presetsRect = new Rect(205, 41 + y, 100, 200);
+            if (GUI.RepeatButton(presetsRect, colourPresets, GUI.skin.label))
             {
                 Vector2 p = Event.current.mousePosition;
-                var x1 = p.x - colourpresets.x;
-                var y1 = p.y - colourpresets.y;
-                var ratx = (float)colourPresets.width / (float)(colourpresets.width + 0);
-                var raty = (float)colourPresets.height / (float)(colourpresets.height + 0);
-                var p1 = (int)((x1) * ratx);
-                var p2 = (int)(((colourpresets.height) - (y1)) * raty);
-                var cc = colourPresets.GetPixel(p1, p2);
-                c = cc;
+                var x1 = p.x - presetsRect.x;
+                var y1 = p.y - presetsRect.y;
+                var ratx = colourPresets.width / presetsRect.width;
+                var raty = colourPresets.height / presetsRect.height;
+                var p1 = (int)(x1 * ratx);
+                var p2 = (int)((presetsRect.height - y1) * raty);
+                colour = colourPresets.GetPixel(p1, p2);
             }
 
             // The text row is positioned by the presets texture's pixel height, not by the
             // 200-pixel rect height.
-            Rect RGBTEXT = new Rect(0, 41 + y + colourPresets.height, 300, 30);
+            Rect rgbRect = new Rect(0, 41 + y + colourPresets.height, 300, 30);
 
-            GUI.BeginGroup(RGBTEXT);
+            GUI.BeginGroup(rgbRect);
             var boxwidth = 40f;
             try
             {
-                string r = "";
-                string g = "";
-                string b = "";
-
-                // Each field is redrawn from c every frame, so an edit only takes effect when it
+                // Each field is redrawn from colour every frame, so an edit only takes effect when it
                 // passes the regex. Fields are capped at three characters.
-                r = GUI.TextField(new Rect(0, 0, boxwidth, 20), SillyColourConvert(c.r), 3);
-                g = GUI.TextField(new Rect(boxwidth + 10, 0, boxwidth, 20), SillyColourConvert(c.g), 3);
-                b = GUI.TextField(new Rect(boxwidth * 2 + 20, 0, boxwidth, 20), SillyColourConvert(c.b), 3);
+                string r = GUI.TextField(new Rect(0, 0, boxwidth, 20), SillyColourConvert(colour.r), 3);
+                string g = GUI.TextField(new Rect(boxwidth + 10, 0, boxwidth, 20), SillyColourConvert(colour.g), 3);
+                string b = GUI.TextField(new Rect(boxwidth * 2 + 20, 0, boxwidth, 20), SillyColourConvert(colour.b), 3);
                 // Accepts whole numbers from 0 to 255, optionally with leading zeros up to three
                 // digits, e.g. "007".
                 Regex rgx = new Regex("^([01]?[0-9]?[0-9]|2[0-4][0-9]|25[0-5])$");
                 if (rgx.IsMatch(r))
                 {
-                    c.r = float.Parse(r) / 255;
+                    colour.r = float.Parse(r) / 255;
                 }
                 if (rgx.IsMatch(g))
                 {
-                    c.g = float.Parse(g) / 255;
+                    colour.g = float.Parse(g) / 255;
                 }
                 if (rgx.IsMatch(b))
                 {
-                    c.b = float.Parse(b) / 255;
+                    colour.b = float.Parse(b) / 255;
                 }
             }
             catch (Exception e)
@@ -158,16 +152,16 @@ namespace Snappy_Dresser
         /// </summary>
         public override void PreClose()
         {
-            if (a1 != null)
+            if (apparelList != null)
             {
-                foreach (Apparel app in a1)
+                foreach (Apparel app in apparelList)
                 {
-                    app.SetColor(c);
+                    app.SetColor(colour);
                 }
             }
             else
             {
-                a.SetColor(c);
+                apparel.SetColor(colour);
             }
         }
 

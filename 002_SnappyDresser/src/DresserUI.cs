@@ -33,19 +33,18 @@ namespace Snappy_Dresser
         public override void DoWindowContents(Rect inRect)
         {
             Text.Font = GameFont.Small;
-            GUI.Label(new Rect(0, 0 - 0, WinSize.y/2 + 45, row), "Snappy.Dresser".Translate());
+            GUI.Label(new Rect(0, 0, WinSize.y/2 + 45, row), "Snappy.Dresser".Translate());
             // Passes the worn apparel list itself; ColourUI applies the chosen colour to every
             // item in it on close.
             if (Widgets.TextButton(new Rect((inRect.width/2) - 75, row, 150, row), "Snappy.ChangeAll".Translate())) { ShowColourWindow(pawn.apparel.WornApparel); }
 
             int i = 0;
             Rect outRect = new Rect(0, 100, inRect.width, inRect.height - 150);
-            // Content height is 50 per item, matching the row constant, so the scroll range fits
-            // every item.
-            Rect viewRect = new Rect(0.0f, 0.0f, outRect.width - 16f, pawn.apparel.WornApparelCount * 50);
+            // Content height is one row per item, so the scroll range fits every item.
+            Rect viewRect = new Rect(0.0f, 0.0f, outRect.width - 16f, pawn.apparel.WornApparelCount * row);
 
             GUI.BeginGroup(outRect);
-            scrollPos = GUI.BeginScrollView(new Rect(outRect.AtZero()), scrollPos, viewRect);
+            scrollPos = GUI.BeginScrollView(outRect.AtZero(), scrollPos, viewRect);
 
 			Color colour = new Color(0.15f, 0.15f, 0.15f);
             foreach (Apparel a in pawn.apparel.WornApparel)
@@ -63,8 +62,6 @@ namespace Snappy_Dresser
                     Text.Font = GameFont.Small;
 
                 Widgets.Label(new Rect(row, i*row, outRect.width - 150, row), a.Label);
-                var c = new Color(a.DrawColor.r, a.DrawColor.g, a.DrawColor.b, 1);
-
                 if (Widgets.ImageButton(new Rect(outRect.width - 50, i * row + padding+4, 32, 32), editIcon)) { ShowColourWindow(a); }
                 i = i + 1;
             }

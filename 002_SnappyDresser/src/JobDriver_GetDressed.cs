@@ -15,10 +15,8 @@ namespace Snappy_Dresser
 
         protected override IEnumerable<Toil> MakeNewToils()
         {
-            Toil toilGoto = null;
-            toilGoto = Toils_Goto.GotoThing(TargetIndex.A, PathEndMode.InteractionCell).FailOn(delegate
+            Toil toilGoto = Toils_Goto.GotoThing(TargetIndex.A, PathEndMode.InteractionCell).FailOn(delegate
             {
-                Job curJob = toilGoto.actor.jobs.curJob;
                 return false;
             });
             yield return toilGoto;
