@@ -99,12 +99,12 @@ namespace WelbeLia
                             {
                                 AmmoSet temp = new AmmoSet();
                                 temp.name = ammoset.defName;
-                                foreach (ThingDef types in ammoset.childThingDefs)
+                                foreach (ThingDef ammoDef in ammoset.childThingDefs)
                                 {
-                                    temp.ammoSet.Add(types);
+                                    temp.ammoSet.Add(ammoDef);
                                     // Every ammo def becomes tradable through ammohandler, which
                                     // BuildInventory adds to traders.
-                                    ammohandler.AddHandledItem(temp.ammoSet.Last<ThingDef>());
+                                    ammohandler.AddHandledItem(ammoDef);
                                 }
                                 ammo.Add(temp);
                             }
@@ -155,8 +155,8 @@ namespace WelbeLia
                                 {
                                     string name = fields[i].Name;
                                     // GetValue returns null for unset fields, which are skipped.
-                                    string something = fields[i].GetValue(comp)?.ToString();
-                                    if (name == "ammoSet" && something != null)
+                                    string value = fields[i].GetValue(comp)?.ToString();
+                                    if (name == "ammoSet" && value != null)
                                     {
                                         FieldInfo[] ammoSetFields = fields[i].FieldType.GetFields();
                                         for (int ammocnt = 0; ammocnt < ammoSetFields.Length; ammocnt++)

@@ -25,7 +25,7 @@ namespace WelbeLia
             {
                 this.factions = new List<Faction>();
                 this.factionCount = 0;
-                foreach (Faction faction in Find.FactionManager.AllFactionsInViewOrder.Cast<Faction>())
+                foreach (Faction faction in Find.FactionManager.AllFactionsInViewOrder)
                 {
                     this.factionCount++;
                     // Only the player's own faction is left out. Every other faction, hostile ones
@@ -35,7 +35,7 @@ namespace WelbeLia
                         this.factions.Add(faction);
                     }
                 }
-                return new Vector2(800f, (float)680);
+                return new Vector2(800f, 680f);
             }
         }
         public FactionTradeInfo()
@@ -90,15 +90,15 @@ namespace WelbeLia
         /// </summary>
         public void ShowFactions()
         {
-            int num = 0;
-            float num2 = 0f;
+            int row = 0;
+            float height = 0f;
             Rect rect = new Rect(0f, 30f, this.currentWindowRect.width, this.currentWindowRect.height);
             foreach (Faction faction in this.factions)
             {
-                num2 += this.DrawFactionRow(faction, (float)(num * 80), rect);
-                num++;
+                height += this.DrawFactionRow(faction, row * 80, rect);
+                row++;
             }
-            scrollViewHeight = num2;
+            scrollViewHeight = height;
         }
         /// <summary>
         /// Draws one faction row and returns its height. Clicking the left mouse button anywhere on
@@ -106,11 +106,11 @@ namespace WelbeLia
         /// </summary>
         private float DrawFactionRow(Faction faction, float rowY, Rect fillRect)
         {
-            Rect rect = new Rect(30f, rowY, 270f, 80f);
-            Rect rect2 = new Rect(30f, rowY, fillRect.width, 80f);
-            if (Mouse.IsOver(rect2))
+            Rect nameRect = new Rect(30f, rowY, 270f, 80f);
+            Rect rowRect = new Rect(30f, rowY, fillRect.width, 80f);
+            if (Mouse.IsOver(rowRect))
             {
-                GUI.DrawTexture(rect2, TexUI.HighlightTex);
+                GUI.DrawTexture(rowRect, TexUI.HighlightTex);
                 if (Event.current.type == EventType.MouseUp)
                 {
                     if (Event.current.button == 0)
@@ -123,9 +123,9 @@ namespace WelbeLia
             Text.Font = GameFont.Small;
             Text.Anchor = TextAnchor.UpperLeft;
             string text = faction.name + "\n" + faction.def.LabelCap + "\nTech level: " + faction.def.techLevel.ToString() + "\nBiome: " + Current.World.grid.Get(faction.homeSquare).biome.label + " (" + HillinessUtility.GetLabel(Current.World.grid.Get(faction.homeSquare).hilliness) + ")";
-            Widgets.Label(rect, text);
-            Rect rightOf2 = new Rect(rect.xMax, rowY, 60f, 80f);
-            Rect rect3 = new Rect(rightOf2.xMax, rowY, 120f, 80f);
+            Widgets.Label(nameRect, text);
+            Rect gapRect = new Rect(nameRect.xMax, rowY, 60f, 80f);
+            Rect goodwillRect = new Rect(gapRect.xMax, rowY, 120f, 80f);
             //Iterate through our list of faction goods data stuff to find out which
             //info to show.
             foreach (Faction_Goods tempfaction in WelbeLiaData.data)
@@ -148,29 +148,29 @@ namespace WelbeLia
                         // The remaining count is divided by 240 to give the days shown, rounding
                         // down. For example, 1200 remaining becomes 5 days. Anything under 240
                         // gives 0 and shows the "any time" text.
-                        int num = tempfaction.ticks_to_next_caravan - tempfaction.ticks_since_caravan;
-                        num /= 240;
-                        if (num < 1)
+                        int days = tempfaction.ticks_to_next_caravan - tempfaction.ticks_since_caravan;
+                        days /= 240;
+                        if (days < 1)
                         {
                             timertext = "Traders could arrive at any time.";
                         }
                         else
                         {
-                            timertext = "Traders should arrive in about " + num + " days.";
+                            timertext = "Traders should arrive in about " + days + " days.";
                         }
                     }
-                    float width = fillRect.width - rect.xMax;
-                    Widgets.Label(new Rect(rect3.xMax, rowY, width, 80), timertext);
+                    float width = fillRect.width - nameRect.xMax;
+                    Widgets.Label(new Rect(goodwillRect.xMax, rowY, width, 80), timertext);
                     // The checkbox writes straight into sendsCaravan. It is disabled while the
                     // faction is hostile, but a value that is already set is left as it is.
                     Widgets.Checkbox(new Vector2(0, rowY + 12), ref tempfaction.sendsCaravan, 24f, faction.HostileTo(Faction.OfColony));
                 }
 
 			}
-			string text2 = Mathf.RoundToInt(faction.GoodwillWith(Faction.OfColony)).ToStringCached();
+			string goodwillText = Mathf.RoundToInt(faction.GoodwillWith(Faction.OfColony)).ToStringCached();
             if (Faction.OfColony.HostileTo(faction))
             {
-                text2 = text2 + "\n" + "Hostile".Translate();
+                goodwillText = goodwillText + "\n" + "Hostile".Translate();
             }
             // Colour follows the sign of goodwill: red below zero, yellow at exactly zero, green
             // above.
@@ -186,10 +186,10 @@ namespace WelbeLia
             {
                 GUI.color = Color.green;
             }
-            Widgets.Label(rect3, text2);
+            Widgets.Label(goodwillRect, goodwillText);
             // The colour is reset so that later GUI drawing is not tinted.
             GUI.color = Color.white;
-            TooltipHandler.TipRegion(rect3, "CurrentGoodwill".Translate());
+            TooltipHandler.TipRegion(goodwillRect, "CurrentGoodwill".Translate());
             Text.Anchor = TextAnchor.UpperLeft;
             return 80f;
         }
@@ -208,7 +208,7 @@ namespace WelbeLia
         {
             get
             {
-                return new Vector2(800f, (float)680);
+                return new Vector2(800f, 680f);
             }
         }
         public FactionTradeDetails(Faction f)
@@ -292,7 +292,6 @@ namespace WelbeLia
             {
                 if (tempfaction.faction == faction)
                 {
-                    int lcount2 = 0;
                     int j = 0;
                     GUI.BeginGroup(exports);
                     foreach (ThingDef k in tempfaction.resources)
@@ -304,7 +303,6 @@ namespace WelbeLia
                             label = k.label;
                             label = label + " (" + LevelToWord(tempfaction.resourcelevel[j]) + ")";
                             makelabel();
-                            lcount2++;
                         }
                         j++;
                     }
@@ -344,11 +342,10 @@ namespace WelbeLia
                     }
                     if (!tempfaction.crops.NullOrEmpty())
                     {
-                        int num3 = tempfaction.crops.Count;
                         string word2 = "crops" + " (";
                         // Quantity words here come from how many crop kinds there are, not from
                         // croplevel. Six or more kinds count as plentiful.
-                        switch(num3)
+                        switch(tempfaction.crops.Count)
                         {
                             case 1:
                                 word2 += "very few";
@@ -376,9 +373,8 @@ namespace WelbeLia
                     }
                     if (!tempfaction.textiles.NullOrEmpty())
                     {
-                        int num4 = tempfaction.textiles.Count;
                         string word3 = "textiles" + " (";
-                        switch (num4)
+                        switch (tempfaction.textiles.Count)
                         {
                             case 1:
                                 word3 += "very few";
@@ -516,14 +512,12 @@ namespace WelbeLia
                     }
                     if (tempfaction.crops.Count == 0)
                     {
-                        string pricestring = "crops" + " " + "(" + tempfaction.resourceprice + ")";
-                        label = pricestring;
+                        label = "crops" + " " + "(" + tempfaction.resourceprice + ")";
                         makelabel();
                     }
                     if (tempfaction.textilelevel == 0)
                     {
-                        string pricestring2 = "textiles" + " " + "(" + tempfaction.resourceprice + ")";
-                        label = pricestring2;
+                        label = "textiles" + " " + "(" + tempfaction.resourceprice + ")";
                         makelabel();
                     }
                     if (tempfaction.huntedanimals == 0)
@@ -537,13 +531,13 @@ namespace WelbeLia
                     if ((int)tempfaction.faction.def.techLevel < 7)
                     {
                         int tlev = (int)tempfaction.faction.def.techLevel + 1;
-                        label = "weapons" + " " + "(" + ((TechLevel)((byte)tlev)).ToString() + "+)";
+                        label = "weapons" + " " + "(" + ((TechLevel)tlev).ToString() + "+)";
                         makelabel();
                     }
                     if ((int)tempfaction.faction.def.techLevel < 7)
                     {
                         int tlev = (int)tempfaction.faction.def.techLevel + 1;
-                        label = "apparel" + " " + "(" + ((TechLevel)((byte)tlev)).ToString() + "+)";
+                        label = "apparel" + " " + "(" + ((TechLevel)tlev).ToString() + "+)";
                         makelabel();
                     }
                     if (tempfaction.slavetrader)

@@ -57,26 +57,26 @@ namespace WelbeLia
     	
     
     	// this is a function that takes a list of available items, and a price and bins them into a stock bin(whichever one is passed in since it is a reference)
-    	private int Shuffle(ref List<StockGenerator_Handler> target, List<ThingDef> source, PriceType price)
+    	private int AddStockHandler(ref List<StockGenerator_Handler> target, List<ThingDef> source, PriceType price)
     	{
     		
-			int r = 0;
-			StockGenerator_Handler h = new StockGenerator_Handler(price);
+			int count = 0;
+			StockGenerator_Handler handler = new StockGenerator_Handler(price);
 			if(source.NullOrEmpty())	return 0;
 			foreach(ThingDef td in source)
 			{
-				h.AddHandledItem(td);
-				r++;
+				handler.AddHandledItem(td);
+				count++;
 			}
-			target.Add(h);
-			return r;
+			target.Add(handler);
+			return count;
     	
     	}
 
-    	private bool InStuffCategory(List<StuffCategoryDef> tcd, StuffCategoryDef tcin)
+    	private bool InStuffCategory(List<StuffCategoryDef> categories, StuffCategoryDef wanted)
     	{
-    		if(tcd.NullOrEmpty())	return false;
-    		foreach(StuffCategoryDef unused in tcd)	{if (unused == tcin)	return true;}
+    		if(categories.NullOrEmpty())	return false;
+    		foreach(StuffCategoryDef category in categories)	{if (category == wanted)	return true;}
     		return false;
     	}
     	
@@ -94,7 +94,7 @@ namespace WelbeLia
 			// value is a silver amount, so count is how many items it would buy; 250 silver at
 			// market value 5 gives 50, which is level 3. A market value of zero or less only logs
 			// a message and still divides.
-			float count = (float)value / mv;
+			float count = value / mv;
 			int r = QuantityToLevel((int)count);
 			
 			// Tribal tech: from 10 equal outcomes, 2 give +2, 2 give -2, 2 give -1 and 4 leave r
@@ -301,8 +301,7 @@ namespace WelbeLia
 		private void NukeCaravan(Faction f,string s, int copymode)
 		{
 
-			int n = 0;
-			n = f.def.caravanTraderKinds.FindIndex((TraderKindDef x) => x.defName == s);
+			int n = f.def.caravanTraderKinds.FindIndex((TraderKindDef x) => x.defName == s);
 			if(n >= 0)
 			{
 				 // The removal goes through the first faction of the same def, whose def is
@@ -578,7 +577,7 @@ namespace WelbeLia
 				
 					}
 					
-					PriceType tmppart = PriceType.Normal;
+					PriceType manufacturedprice = PriceType.Normal;
 					
 					if(f.def.techLevel >= TechLevel.Industrial)
 					{
@@ -588,11 +587,11 @@ namespace WelbeLia
 						normpartprice = PriceType.Expensive;
 
 						int n = Rand.RangeInclusive(1,5);
-						if(n == 1) {fg.bringsmanufactured = true;fg.bringscomponents = true;factionpartprice = PriceType.Normal;tmppart = PriceType.Cheap;}
+						if(n == 1) {fg.bringsmanufactured = true;fg.bringscomponents = true;factionpartprice = PriceType.Normal;manufacturedprice = PriceType.Cheap;}
 						if(n == 2) {fg.bringscomponents = true;factionpartprice = PriceType.Expensive;}
 						if(n == 3) {fg.bringscomponents = true;factionpartprice = PriceType.Exorbitant;}
-						if(n == 4) { fg.bringsmanufactured = true; tmppart=PriceType.Normal; }
-						if(n == 5) { fg.bringsmanufactured = true; tmppart=PriceType.Expensive; }
+						if(n == 4) { fg.bringsmanufactured = true; manufacturedprice=PriceType.Normal; }
+						if(n == 5) { fg.bringsmanufactured = true; manufacturedprice=PriceType.Expensive; }
 
 						if(Rand.RangeInclusive(1,4) < 2) { fg.huntedanimals = 8;fg.huntedprice = PriceType.Normal;}
 						else { fg.huntedprice = PriceType.Expensive;}
@@ -805,12 +804,12 @@ namespace WelbeLia
 				sh = null;
 				
 				
-				// Shuffle adds a handler only when the list has items, so an empty buy or sell
-				// list adds nothing to th.
-				Shuffle(ref th, fg.resources, lowpartprice);
-				Shuffle(ref th, fg.buyingresources, normpartprice);
-				Shuffle(ref th, fg.medicine, PriceType.Normal);
-				Shuffle(ref th, fg.buyingmedicine, PriceType.Expensive);
+				// AddStockHandler adds a handler only when the list has items, so an empty buy or
+				// sell list adds nothing to th.
+				AddStockHandler(ref th, fg.resources, lowpartprice);
+				AddStockHandler(ref th, fg.buyingresources, normpartprice);
+				AddStockHandler(ref th, fg.medicine, PriceType.Normal);
+				AddStockHandler(ref th, fg.buyingmedicine, PriceType.Expensive);
 				
 				
 				// weapons and apparel are tech level dependent buts its really complicated
@@ -885,7 +884,7 @@ namespace WelbeLia
 				
 				if(fg.bringsmanufactured)
 				{
-					sh = new StockGenerator_Handler(tmppart);
+					sh = new StockGenerator_Handler(manufacturedprice);
 				}
 				else
 				{
@@ -934,10 +933,10 @@ namespace WelbeLia
 				// set up faction request & supplies stock handlers.
 				StockGenerator_Handler sgh;
 				
-				PriceType tmplowpart = PriceType.Cheap;
-				PriceType tmpbodypart = PriceType.Normal;
-				PriceType tmpnormpart = PriceType.Normal;
-				PriceType tmppart = PriceType.Normal;
+				PriceType basicimplantprice = PriceType.Cheap;
+				PriceType bodypartprice = PriceType.Normal;
+				PriceType lowtechimplantprice = PriceType.Normal;
+				PriceType hightechimplantprice = PriceType.Normal;
 				
 				if(!fg.faction.HostileTo(Faction.OfColony))
 				{
@@ -976,20 +975,20 @@ namespace WelbeLia
 					
 					// Non-spacer part traders pay more for high-tech implants; under industrial,
 					// every implant tier gets one price step higher.
-					if(fg.faction.def.techLevel < TechLevel.Spacer) {tmppart = PriceType.Expensive;}
+					if(fg.faction.def.techLevel < TechLevel.Spacer) {hightechimplantprice = PriceType.Expensive;}
 					
 					if(fg.faction.def.techLevel < TechLevel.Industrial)
 					{
-						tmplowpart = PriceType.Normal;
-						tmpnormpart = PriceType.Expensive;
-						tmppart = PriceType.Exorbitant;
+						basicimplantprice = PriceType.Normal;
+						lowtechimplantprice = PriceType.Expensive;
+						hightechimplantprice = PriceType.Exorbitant;
 					
 					}
 					
 					if(fg.slavetrader == true)
 					{
 					
-						sgh = new StockGenerator_Handler(tmpbodypart);
+						sgh = new StockGenerator_Handler(bodypartprice);
 					
 						foreach(ThingDef t in WelbeLiaData.bodyparts)
 						{
@@ -1004,7 +1003,7 @@ namespace WelbeLia
 				
 				// The three implant handlers are added for every faction, not only for part
 				// traders; partstrader only changes their prices and the plain body parts handler.
-				sgh = new StockGenerator_Handler(tmplowpart);
+				sgh = new StockGenerator_Handler(basicimplantprice);
 				
 				if(!WelbeLiaData.basicimplants.NullOrEmpty<ThingDef>())
 				{
@@ -1016,7 +1015,7 @@ namespace WelbeLia
 				
 				fg.stockhandlers.Add(sgh);
 				
-				sgh = new StockGenerator_Handler(tmpnormpart);
+				sgh = new StockGenerator_Handler(lowtechimplantprice);
 				
 				foreach(ThingDef t in WelbeLiaData.lowtechimplants)
 				{
@@ -1025,7 +1024,7 @@ namespace WelbeLia
 				
 				fg.stockhandlers.Add(sgh);
 				
-				sgh = new StockGenerator_Handler(tmppart);
+				sgh = new StockGenerator_Handler(hightechimplantprice);
 				
 				foreach(ThingDef t in WelbeLiaData.hightechimplants)
 				{

@@ -27,8 +27,7 @@ namespace WelbeLia
             }
             //Find species wild near faction base
             List<Thing> result = new List<Thing>();
-            List<PawnKindDef> animaldefs = new List<PawnKindDef>();
-            animaldefs = Find.World.grid.Get(fg.faction.homeSquare).biome.AllWildAnimals.ToList();
+            List<PawnKindDef> animaldefs = Find.World.grid.Get(fg.faction.homeSquare).biome.AllWildAnimals.ToList();
             if (animaldefs.NullOrEmpty())
             {
                 return null;
@@ -43,7 +42,7 @@ namespace WelbeLia
                 // index.
                 int tempint = Rand.Range(0, animaldefs.Count);
                 //Generate random pawn as an excuse to use ButcherProducts
-                tempresult = (((Pawn)PawnGenerator.GeneratePawn(animaldefs[tempint], fg.faction))).ButcherProducts(trader, 1f).ToList();
+                tempresult = PawnGenerator.GeneratePawn(animaldefs[tempint], fg.faction).ButcherProducts(trader, 1f).ToList();
                 if (!tempresult.NullOrEmpty())
                 {
                     foreach (Thing product in tempresult)
@@ -65,8 +64,7 @@ namespace WelbeLia
                 return null;
             }
             List<Thing> result = new List<Thing>();
-            List<ThingDef> rocktypes = new List<ThingDef>();
-            rocktypes = Find.World.NaturalRockTypesIn(fg.faction.homeSquare).ToList();
+            List<ThingDef> rocktypes = Find.World.NaturalRockTypesIn(fg.faction.homeSquare).ToList();
             if (!rocktypes.NullOrEmpty())
             {
                 int quantleft = quant;
@@ -84,8 +82,7 @@ namespace WelbeLia
                     {
                         Thing stone = ThingMaker.MakeThing(rocktypes[randint].building.mineableThing);
                         stone.stackCount = 1;
-                        List<Thing> tempresult = new List<Thing>();
-                        tempresult = stone.ButcherProducts(trader, 1f).ToList();
+                        List<Thing> tempresult = stone.ButcherProducts(trader, 1f).ToList();
                         if (!tempresult.NullOrEmpty())
                         {
                             foreach (Thing product in tempresult)
@@ -154,7 +151,7 @@ namespace WelbeLia
                 float inverse = 1 / value;
                 // outcomes holds cumulative weights, starting from 0, one boundary per entry of
                 // valid.
-                maxoutcome = maxoutcome += inverse;
+                maxoutcome += inverse;
                 outcomes.Add(maxoutcome);
             }
             float randomval = Rand.Range(0, maxoutcome);
@@ -228,15 +225,15 @@ namespace WelbeLia
                 float valueleft = 0;
                 // Budget per level: 800 up to Industrial, 1500 at Spacer, 2000 at Ultra and above.
                 // The later checks overwrite the earlier ones, so order matters.
-                if ((int)fg.faction.def.techLevel <= (int)TechLevel.Industrial)
+                if (fg.faction.def.techLevel <= TechLevel.Industrial)
                 {
                     valueleft = level * 800;
                 }
-                if ((int)fg.faction.def.techLevel >= (int)TechLevel.Spacer)
+                if (fg.faction.def.techLevel >= TechLevel.Spacer)
                 {
                     valueleft = level * 1500;
                 }
-                if ((int)fg.faction.def.techLevel >= (int)TechLevel.Ultra)
+                if (fg.faction.def.techLevel >= TechLevel.Ultra)
                 {
                     valueleft = level * 2000;
                 }
@@ -246,11 +243,11 @@ namespace WelbeLia
                     rand = Rand.Range(0, validgear.Count);
                     bool legalitem = true;
                     int item_tl = (int)validgear[rand].techLevel;
-                    // Undefined tech level is treated as enum value 2 here, matching the Neolithic
-                    // mapping used for filtering.
-                    if (item_tl == 0)
+                    // Undefined tech level is treated as Neolithic here, matching the mapping used
+                    // for filtering.
+                    if (item_tl == (int)TechLevel.Undefined)
                     {
-                        item_tl = 2;
+                        item_tl = (int)TechLevel.Neolithic;
                     }
                     // Gear below the faction's tech level is skipped half the time, favouring
                     // current-tier items.
@@ -266,7 +263,6 @@ namespace WelbeLia
                         //Combat Realism compatibility.  Add a randomly selected (for it's type) amount of ammo with guns.
                         if (CR_Compatibility.usesCR & isweapon)
                         {
-                            int w = 0;
                             foreach (CRWeapon weapon in CR_Compatibility.weapons)
                             {
                                 if (item.def.defName == weapon.weapondef)
@@ -312,7 +308,6 @@ namespace WelbeLia
                                     result.Add(ammo);
                                     break;
                                 }
-                                w++;
                             }
                         }
 
@@ -494,8 +489,7 @@ namespace WelbeLia
                     {
                         stoneqty = gen.LevelToQuantity(fg.stonelevel);
                     }
-                    List<Thing> stone = new List<Thing>();
-                    stone = StoneResults(p, fg, stoneqty);
+                    List<Thing> stone = StoneResults(p, fg, stoneqty);
                     if (!stone.NullOrEmpty())
                     {
                         foreach (Thing item in stone)
@@ -506,8 +500,7 @@ namespace WelbeLia
 
                     //Hunted meat.  Not a great source of income since they don't control the animal spawner, and they just sell a smaller quantity
                     //of what would be widely distributed anyway.
-                    List<Thing> meat = new List<Thing>();
-                    meat = HuntingResults(p, fg);
+                    List<Thing> meat = HuntingResults(p, fg);
                     if (!meat.NullOrEmpty())
                     {
                         foreach (Thing item in meat)
@@ -517,10 +510,8 @@ namespace WelbeLia
                     }
 
                     //Weapons
-                    List<Thing> weapons = new List<Thing>();
-                    weapons = GearResults(p, fg, fg.weaponlevel, true);
-                    List<Thing> armour = new List<Thing>();
-                    armour = GearResults(p, fg, fg.armourlevel, false);
+                    List<Thing> weapons = GearResults(p, fg, fg.weaponlevel, true);
+                    List<Thing> armour = GearResults(p, fg, fg.armourlevel, false);
 
                     if (!weapons.NullOrEmpty())
                     {
@@ -559,7 +550,7 @@ namespace WelbeLia
                         // Captive counts shrink as the colony reaches the storyteller's min, max
                         // and critical population. The checks run in that order and later ones
                         // overwrite earlier ones, so the highest threshold reached wins.
-                        int pcount = (int)Find.Storyteller.def.desiredPopulationCritical;
+                        int pcritical = (int)Find.Storyteller.def.desiredPopulationCritical;
                         int pmax = (int)Find.Storyteller.def.desiredPopulationMax;
                         int pmin = (int)Find.Storyteller.def.desiredPopulationMin;
                         int pcolonist = Find.MapPawns.ColonistCount;
@@ -583,7 +574,7 @@ namespace WelbeLia
                             slaveminimum = 0;
                             slavemaximum = 2;
                         }
-                        if (pcolonist >= pcount)
+                        if (pcolonist >= pcritical)
                         {
                             slaveminimum = 0;
                             slavemaximum = 1;
@@ -618,7 +609,7 @@ namespace WelbeLia
                         int partquant = 0;
 
                         //Add harvested corpses
-                        if (fg.slavetrader && (int)fg.faction.def.techLevel >= (int)TechLevel.Spacer)
+                        if (fg.slavetrader && fg.faction.def.techLevel >= TechLevel.Spacer)
                         {
                             partquant = Rand.RangeInclusive(2, 4);
                             for (int i = 0; i < partquant; i++)
@@ -631,7 +622,7 @@ namespace WelbeLia
                             }
                         }
                         //Add basic implants
-                        if ((int)fg.faction.def.techLevel <= (int)TechLevel.Industrial && !WelbeLiaData.basicimplants.NullOrEmpty())
+                        if (fg.faction.def.techLevel <= TechLevel.Industrial && !WelbeLiaData.basicimplants.NullOrEmpty())
                         {
                             partquant = Rand.RangeInclusive(1, 4);
                             for (int i = 0; i < partquant; i++)
@@ -642,7 +633,7 @@ namespace WelbeLia
                             }
                         }
                         //Add advanced implants
-                        if ((int)fg.faction.def.techLevel > (int)TechLevel.Industrial)
+                        if (fg.faction.def.techLevel > TechLevel.Industrial)
                         {
                             partquant = Rand.RangeInclusive(1, 4);
                             for (int i = 0; i < partquant; i++)
@@ -653,7 +644,7 @@ namespace WelbeLia
                             }
                         }
                         //Rare High tech implants
-                        if ((int)fg.faction.def.techLevel > (int)TechLevel.Spacer)
+                        if (fg.faction.def.techLevel > TechLevel.Spacer)
                         {
                             // Can be zero, so Ultra factions may bring no high-tech implants.
                             partquant = Rand.RangeInclusive(0, 2);
@@ -753,11 +744,11 @@ namespace WelbeLia
             }
 
             //generate caravan
-            IncidentParms defaults = new IncidentParms();
-            defaults.faction = f;
-            defaults.forced = true;
-            defaults.traderCaravan = true;
-            GenerateCaravan(defaults);
+            IncidentParms parms = new IncidentParms();
+            parms.faction = f;
+            parms.forced = true;
+            parms.traderCaravan = true;
+            GenerateCaravan(parms);
 
             //Reset caravanTraderKinds whether it was changed or not, just to keep it sterile when we're done.
             f.def.caravanTraderKinds = saveList;
