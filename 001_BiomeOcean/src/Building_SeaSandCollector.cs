@@ -11,7 +11,7 @@ namespace BiomeOcean
 	/// </summary>
 	public class Building_SeaSandCollector : Building
 	{
-		private int ticksSinceExpand;
+		private int rareTicksSinceCollect;
 
 		private CompPowerTrader powerComp;
 
@@ -33,7 +33,7 @@ namespace BiomeOcean
 			base.ExposeData();
 			// Only the counter is saved. The status text shows its default until the next rare
 			// tick.
-			Scribe_Values.LookValue(ref ticksSinceExpand, "ticksSinceExpand");
+			Scribe_Values.LookValue(ref rareTicksSinceCollect, "ticksSinceExpand");
 		}
 
 		public override void SpawnSetup()
@@ -53,13 +53,13 @@ namespace BiomeOcean
             }
             if (this.powerComp.PowerOn){
                 info= "SSC.SetateNormal".Translate();
-                ticksSinceExpand++;
+                rareTicksSinceCollect++;
 				// Counts rare ticks, so one batch every 20 × 250 = 5000 ticks.
-				if (ticksSinceExpand >= 20)
+				if (rareTicksSinceCollect >= 20)
 
 				{
 					CollectSand();
-                    ticksSinceExpand = 0;
+                    rareTicksSinceCollect = 0;
                 }
 
 				MoteThrower.ThrowDustPuff(Position.ToVector3Shifted(), 1f);

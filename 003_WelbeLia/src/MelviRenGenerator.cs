@@ -40,9 +40,9 @@ namespace WelbeLia
             {
                 // Rand.Range with int bounds excludes the upper bound, so this is always a valid
                 // index.
-                int tempint = Rand.Range(0, animaldefs.Count);
+                int animalindex = Rand.Range(0, animaldefs.Count);
                 //Generate random pawn as an excuse to use ButcherProducts
-                tempresult = PawnGenerator.GeneratePawn(animaldefs[tempint], fg.faction).ButcherProducts(trader, 1f).ToList();
+                tempresult = PawnGenerator.GeneratePawn(animaldefs[animalindex], fg.faction).ButcherProducts(trader, 1f).ToList();
                 if (!tempresult.NullOrEmpty())
                 {
                     foreach (Thing product in tempresult)
@@ -68,19 +68,19 @@ namespace WelbeLia
             if (!rocktypes.NullOrEmpty())
             {
                 int quantleft = quant;
-                int randint = 0;
+                int rockindex = 0;
                 // Exits only as quantleft drops, so if a picked rock type has no mineableThing
                 // this loop does not terminate.
                 while (quantleft > 0)
                 {
-                    randint = Rand.Range(0, rocktypes.Count);
-                    Thing rock = ThingMaker.MakeThing(rocktypes[randint]);
+                    rockindex = Rand.Range(0, rocktypes.Count);
+                    Thing rock = ThingMaker.MakeThing(rocktypes[rockindex]);
                     // Each mined chunk is butchered separately; its products are counted against
                     // quantleft by their stack count.
                     rock.stackCount = 1;
                     if (rock.def.building.mineableThing != null)
                     {
-                        Thing stone = ThingMaker.MakeThing(rocktypes[randint].building.mineableThing);
+                        Thing stone = ThingMaker.MakeThing(rocktypes[rockindex].building.mineableThing);
                         stone.stackCount = 1;
                         List<Thing> tempresult = stone.ButcherProducts(trader, 1f).ToList();
                         if (!tempresult.NullOrEmpty())
